@@ -35,9 +35,9 @@ public class GameSetting {
 	internal static readonly float START_POS_Y = 1.5f;
 
 
-	internal static readonly float STEP_ENEMY_X = 0.025f;
+	internal static readonly float STEP_ENEMY_M = 0.025f;
 	
-	internal static readonly float STEP_ENEMY_Y = 0.05f;
+	internal static readonly float STEP_ENEMY_N = 0.05f;
 
 
 	internal static readonly bool ZHOUMU_WANTED_LIMIT = false;

@@ -339,7 +339,7 @@ public class SaveManager
         }
         catch (Exception error)
         {
-            Debug.LogWarning("[Save] 后台本地存档失败，已保留上次本地文件：" + error.Message);
+            UnityEngine.Debug.LogWarning("[Save] 后台本地存档失败，已保留上次本地文件：" + error.Message);
         }
         finally
         {

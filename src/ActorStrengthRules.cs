@@ -1,0 +1,9 @@
+using System;
+
+internal static class ActorStrengthRules
+{
+    internal static void NormalizeSave(SavePlayer sp)
+    {
+        throw new NotImplementedException();
+    }
+}

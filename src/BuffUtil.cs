@@ -1,0 +1,23 @@
+using System;
+
+/// <summary>Buff 结算工具。</summary>
+internal static class BuffUtil
+{
+    /// <summary>协同词条：每条指令执行前调用。</summary>
+    internal static void affix_xietong(BattleCommand command)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>带技能的战车武器指令。</summary>
+    internal static void hunter_0002(BattleCommand command)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>大回合末对单位的结算，完成后必须回调 onFinish。</summary>
+    internal static void zhongsuan(Battler battler, Action onFinish)
+    {
+        throw new NotImplementedException();
+    }
+}

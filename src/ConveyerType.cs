@@ -1,0 +1,5 @@
+public enum ConveyerType
+{
+    LeftRight,
+    UpDown,
+}

@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+/// <summary>战车在战斗中的模型表现。</summary>
+internal static class DiamondTankPresentation
+{
+    /// <summary>飘字等要加到单位位置上的模型偏移。</summary>
+    internal static Vector3 BattleModelOffset(Battler b)
+    {
+        throw new NotImplementedException();
+    }
+}

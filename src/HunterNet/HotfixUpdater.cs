@@ -1,0 +1,9 @@
+namespace HunterNet
+{
+    /// <summary>热更补丁。</summary>
+    internal static class HotfixUpdater
+    {
+        /// <summary>补丁与资源的远端根（设置项）</summary>
+        internal static string PatchRoot;
+    }
+}

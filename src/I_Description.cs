@@ -1,0 +1,4 @@
+internal interface I_Description
+{
+    string GetDescription(int skillLevel);
+}

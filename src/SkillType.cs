@@ -1,0 +1,5 @@
+public enum SkillType
+{
+    Human,
+    Tank,
+}
