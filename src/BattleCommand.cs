@@ -21,14 +21,40 @@ public class BattleCommand
     internal string bcText;
     internal bool arenaReplay;
 
+    /// <summary>用一件道具（武器、炮弹、药剂）的指令：次数、范围取自配置。</summary>
+    internal static BattleCommand NewForItem(Battler user, BattleCommanType type, ItemInstance item, ItemData data, int holeIndex)
+    {
+        return new BattleCommand { user = user, originType = type, originId = item.id, itemInstance = item, holeIndex = holeIndex,
+            originRange = data.range, originTimes = data.times > 0 ? data.times : 1 };
+    }
+
+    /// <summary>眼下能用：战车武器没坏且有弹药，炮弹、道具还有，技能还有次数。</summary>
+    internal bool IsUsable()
+    {
+        switch (originType)
+        {
+            case BattleCommanType.TankWeapon:
+                return itemInstance.tankSituation != TankEquipSituation.Broken && itemInstance.ammoNum != 0;
+            case BattleCommanType.TankAmmo:
+                var cannon = user.tankStat?.holes != null && user.tankStat.holes.Length > 0 ? user.tankStat.holes[0] : null;
+                return itemInstance.num > 0 && cannon != null && cannon.tankSituation != TankEquipSituation.Broken;
+            case BattleCommanType.HumanItem:
+                return itemInstance.num > 0;
+            case BattleCommanType.HumanSkill:
+                return skillInstance.useTimesLeft > 0;
+            default:
+                return true;
+        }
+    }
+
     /// <summary>第一条可用的指令；都不可用时为 null。</summary>
     internal static BattleCommand PickFirstUsableCommand(List<BattleCommand> commands)
     {
-        throw new NotImplementedException();
+        return commands?.Find(c => c != null && c.IsUsable());
     }
 
     internal static BattleCommand NewForFangyu(Battler actor)
     {
-        throw new NotImplementedException();
+        return new BattleCommand { user = actor, originType = BattleCommanType.Fangyu, originRange = AttackRange.Self };
     }
 }

@@ -5,6 +5,6 @@ internal static class BattleHitReaction
 {
     internal static void Commit(DamageInput hit)
     {
-        throw new NotImplementedException();
+        BattleManager.GetInstance().TakeDamageAnim(hit.defer.GetHp(), hit.defer); // 受击闪红
     }
 }

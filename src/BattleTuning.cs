@@ -24,8 +24,9 @@ internal static class BattleTuning
     internal static string LegendDropItemId = null;
     internal static float EnemyDropRateScale = 1f;
 
+    /// <summary>破影弹：带破影词条的炮弹。</summary>
     internal static bool IsPoyingAmmoId(string id)
     {
-        throw new NotImplementedException();
+        return DataUtil.TryGetItemData(id, out ItemData data) && data.weaponAffixId == BuffID.affix_poying;
     }
 }

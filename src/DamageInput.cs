@@ -16,9 +16,9 @@ public class DamageInput
     /// <summary>吸血量；&gt; 0 时走治疗路径。</summary>
     internal int healTargetPending;
 
-    /// <summary>0 伤破防后的收尾。</summary>
+    /// <summary>0 伤破防后的收尾：目标的防御减半（破甲）。</summary>
     internal void AfterApplyDamage()
     {
-        throw new NotImplementedException();
+        if (isShieldBroken) defer.AddBuffWithIntensity(Action_Pojia.BuffId, 1, 1);
     }
 }

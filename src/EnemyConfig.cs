@@ -5,8 +5,11 @@ using UnityEngine;
 public class EnemyConfig : MonoBehaviour
 {
     public string id;
+    public string enemyName;
     public int level;
     public int hpMax;
+    public int atk;
+    public int def;
     public int exp;
     public int gold;
     public List<EnemyDropEntry> getItemList;

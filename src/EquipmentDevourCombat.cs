@@ -6,6 +6,7 @@ internal static class EquipmentDevourCombat
     /// <summary>本击成立连携时为 true。</summary>
     internal static bool TryCombo(DamageInput hit)
     {
-        throw new NotImplementedException();
+        // 本数据里没有吞噬装备
+        return false;
     }
 }

@@ -12,9 +12,10 @@ public class ItemInstance
     public string instanceId;                                       // 每件物品唯一
     public string dropToken;                                        // 服务端掉落凭据
 
-    /// <summary>发放前调用。</summary>
+    /// <summary>发放前调用：新到手的战车武器装满弹药，超过上限的压到上限。</summary>
     internal void NormalizeAmmo()
     {
-        throw new NotImplementedException();
+        if (!DataUtil.TryGetItemData(id, out ItemData data) || data.ammoMax <= 0) return;
+        if (ammoNum <= 0 || ammoNum > data.ammoMax) ammoNum = data.ammoMax;
     }
 }

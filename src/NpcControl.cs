@@ -1,10 +1,12 @@
-using System;
 using UnityEngine;
 
 internal class NpcControl : MonoBehaviour
 {
+    /// <summary>对话</summary>
+    public string talk;
+
     internal void OnStartTalk()
     {
-        throw new NotImplementedException();
+        AsidePanel.GetInstance().Open(talk, () => { }, () => AsidePanel.GetInstance().Close(), true);
     }
 }

@@ -11,10 +11,12 @@ public class SavePlayer
     public int saveVersion;
     public int gamePastMinutes;
 
-    public List<ActorStat> actors = new List<ActorStat>();
+    // 新档的队伍：主角一人（LoadList 用 "main1" 取主角名），1 级、血 60
+    public List<ActorStat> actors = new List<ActorStat> { new ActorStat { id = "main1", level = 1, hp = 60 } };
     public List<TankStat> tanks = new List<TankStat>();
     public string qianyinTankId;                                    // 牵引中的战车
 
+    public int gold;                                                // 金钱（战斗胜利入账）
     public List<ItemInstance> items = new List<ItemInstance>();     // 背包
     public List<ItemInstance> warehouseList = new List<ItemInstance>();
 
@@ -59,10 +61,10 @@ public class SavePlayer
         return actors.Count(a => !string.IsNullOrEmpty(a.tankId));
     }
 
-    /// <summary>掉落率倍数。</summary>
+    /// <summary>掉落率倍数（存档里没有加成掉率的东西时为 1）。</summary>
     internal float GetDropRateFix()
     {
-        throw new NotImplementedException();
+        return 1f;
     }
 
     /// <summary>登记图鉴：只动 tujianItems / tujianAffixs（掉落回执回滚只恢复这两项）。</summary>

@@ -3,19 +3,28 @@ using System.Globalization;
 
 internal static class StringUtil
 {
+    /// <summary>道具 / 技能 / 敌人的显示名（按数据查）；查不到时为 id 本身。</summary>
     internal static string GetNameById(string id)
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(id)) return "";
+        if (DataUtil.TryGetItemData(id, out ItemData item) && !string.IsNullOrEmpty(item.itemName)) return item.itemName;
+        if (DataUtil.TryGetSkillConfig(id, out SkillConfig skill) && !string.IsNullOrEmpty(skill.skillName)) return skill.skillName;
+        var enemy = DataUtil.GetEnemyConfigForBattle(id);
+        if (enemy != null && !string.IsNullOrEmpty(enemy.enemyName)) return enemy.enemyName;
+        return id;
     }
 
+    /// <summary>战车名 = 所装底盘的名字。</summary>
     internal static string GetTankName(string tankId)
     {
-        throw new NotImplementedException();
+        var tank = SaveManager.GetSavePlayer()?.GetTankStatById(tankId);
+        return tank != null ? GetNameById(tank.dipanId) : tankId;
     }
 
+    /// <summary>存档里这辆战车的底盘 id</summary>
     internal static string GetDipanIdByTankId(string tankId)
     {
-        throw new NotImplementedException();
+        return SaveManager.GetSavePlayer().GetTankStatById(tankId).dipanId;
     }
 
     /// <summary>同 id 第 index 个敌人的后缀：0 = A，1 = B ……</summary>

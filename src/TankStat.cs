@@ -13,9 +13,10 @@ public class TankStat
     public List<ItemInstance> items = new List<ItemInstance>();
     public List<ItemInstance> ammos = new List<ItemInstance>();
 
-    /// <summary>载具独立的 bp 初始化。</summary>
+    /// <summary>载具独立的 bp 初始化：装甲 sp 收在 0 到底盘上限之间。</summary>
     internal void InitOnBattleStart(ActorStat actorStat)
     {
-        throw new NotImplementedException();
+        if (DataUtil.TryGetItemData(dipanId, out ItemData dipan) && sp > dipan.def) sp = dipan.def;
+        if (sp < 0) sp = 0;
     }
 }

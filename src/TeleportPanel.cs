@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>传送界面；打开期间大地图不接受按键。</summary>
+/// <summary>传送界面；打开期间大地图不接受按键，摇杆 B 关闭并解除 isPause。</summary>
 internal class TeleportPanel : MonoBehaviour
 {
     static TeleportPanel instance;
@@ -9,5 +9,20 @@ internal class TeleportPanel : MonoBehaviour
     void Awake()
     {
         instance = this;
+        gameObject.SetActive(false);
+    }
+
+    void Update()
+    {
+        if (InputManager.GetInstance().myJoystickController.bBtn.IsClick())
+        {
+            gameObject.SetActive(false);
+            GameManager.GetInstance().isPause = false;
+        }
+    }
+
+    internal void Open()
+    {
+        gameObject.SetActive(true);
     }
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -26,10 +27,13 @@ namespace UnityEngine
         {
             if (booted) return;
             booted = true;
+            // The host's thread is the main thread: awaits in game code continue on the frame loop, as in Unity.
+            SynchronizationContext.SetSynchronizationContext(MainThread);
             var methods = new List<KeyValuePair<int, MethodInfo>>();
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (asm.IsDynamic) continue;
+                // Only the game's own assemblies (those built against the engine) are scanned, as Unity does.
+                if (asm.IsDynamic || !asm.GetReferencedAssemblies().Any(n => n.Name == "UnityEngine")) continue;
                 Type[] types;
                 try { types = asm.GetTypes(); }
                 catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
@@ -59,9 +63,23 @@ namespace UnityEngine
             RunStarts();
             ForEachBehaviour("Update");
             RunCoroutines();
+            MainThread.Run();
             RunStarts();
             ForEachBehaviour("LateUpdate");
             RunDelayedDestroys();
+        }
+
+        static readonly MainThreadContext MainThread = new MainThreadContext();
+
+        // Unity's main-thread synchronization context: what other threads post runs in the next frame.
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> posted = new System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { posted.Enqueue((d, state)); }
+            internal void Run()
+            {
+                for (int n = posted.Count; n > 0 && posted.TryDequeue(out var item); n--) item.Item1(item.Item2);
+            }
         }
 
         public static void Run(int frames)
@@ -80,7 +98,7 @@ namespace UnityEngine
             return condition();
         }
 
-        // For tests: destroys every live object and clears coroutines, colliders, Time, PlayerPrefs and the Resources cache.
+        // For tests: destroys every live object and clears coroutines, colliders, Time, PlayerPrefs, the Resources cache and loaded scenes.
         public static void Reset()
         {
             foreach (GameObject g in gameObjects.ToList())
@@ -94,6 +112,7 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.DeleteAll();
             Resources.ClearCache();
+            SceneManagement.SceneManager.Clear();
         }
 
         internal static int NextOrder() { return ++orderCounter; }

@@ -140,4 +140,3 @@ namespace Unity.Burst { internal static class NamespaceAnchor { } }
 namespace Unity.VisualScripting { internal static class NamespaceAnchor { } }
 namespace UnityEngine.Video { internal static class NamespaceAnchor { } }
 namespace UnityEngine.EventSystems { internal static class NamespaceAnchor { } }
-namespace UnityEngine.SceneManagement { internal static class NamespaceAnchor { } }

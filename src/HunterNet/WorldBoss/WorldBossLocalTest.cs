@@ -1,4 +1,5 @@
-using System;
+using System.IO;
+using UnityEngine;
 
 namespace HunterNet.WorldBoss
 {
@@ -6,11 +7,11 @@ namespace HunterNet.WorldBoss
     internal static class WorldBossLocalTest
     {
         internal static bool Active;
-        internal static string DirectoryPath;
+        internal static string DirectoryPath { get { return Path.Combine(Application.persistentDataPath, "WorldBossLocalTest"); } }
 
         internal static string SavePath(int saveIndex)
         {
-            throw new NotImplementedException();
+            return Path.Combine(DirectoryPath, "Data" + saveIndex + ".save");
         }
     }
 }

@@ -1,0 +1,26 @@
+// The host's part: starts a new game on the example map and presses the joystick, one command a line
+// (standard input, or the file given as argument), printing what the game did after each.
+using System;
+using System.IO;
+
+internal static class Program
+{
+    private static void Main(string[] args)
+    {
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        // Hot resources: the remote root is a setting (README: how to make a local one).
+        HunterNet.HotfixUpdater.PatchRoot = Environment.GetEnvironmentVariable("HUNTER_PATCH_ROOT");
+        HunterRes.AssetService.OnDownloadProgress += (cur, total) => Console.WriteLine("[Res] 下载进度 " + cur + "/" + total + " 字节");
+        Host.StartNewGame();
+        if (HotRes.HotReady && HotRes.ExistsInHot("Hero")) Console.WriteLine("热更预制：" + HotRes.LoadPrefab("Prefab", "Hero").name);
+        Console.WriteLine(Host.Status());
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            if (line.Trim().Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            Host.Run(line);
+            Console.WriteLine(Host.Status());
+        }
+    }
+}
