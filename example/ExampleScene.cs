@@ -17,7 +17,7 @@ public static class ExampleScene
     public static void Register()
     {
         SceneManager.Register(SceneID.Game, BuildGame);
-        SceneManager.Register(SceneID.Battle, () => Console.WriteLine("[Battle] 战斗场景已载入，敌群：" + BattleParam.enemyGroupPrefab.name));
+        SceneManager.Register(SceneID.Battle, BattleScene.Build);
     }
 
     static void BuildGame()
@@ -49,6 +49,7 @@ public static class ExampleScene
         aside.AddComponent<AsidePanel>();
         Child("MenuPanel", canvas.transform).AddComponent<MenuPanel>();
         Child("TeleportPanel", canvas.transform).AddComponent<TeleportPanel>();
+        Child("GnBtnPanel", canvas.transform);  // 功能按钮栏：挂机按钮由 WorldAutoWalk 自己放进来
 
         BuildMap();
     }

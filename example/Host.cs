@@ -16,11 +16,12 @@ public static class Host
         EngineLoop.RunUntil(() => GameManager.GetInstance().player != null);
     }
 
-    // "up 3" holds an arrow for 3 steps; "a", "b", "l", "r" tap a button; "wait 30" runs 30 frames.
+    // "up 3" holds an arrow for 3 steps; "a", "b", "l", "r" tap a button; "wait 30" runs 30 frames;
+    // "click WorldAutoWalkButton" clicks the on-screen button of that name (the hang-up dialog's: 增加, 减少, 开始, 取消).
     public static void Run(string command)
     {
         string[] parts = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        int n = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+        int n = parts.Length > 1 && int.TryParse(parts[1], out int k) ? k : 1;
         MyJoystickController joy = InputManager.GetInstance().myJoystickController;
         switch (parts[0])
         {
@@ -33,6 +34,7 @@ public static class Host
             case "l": Tap(joy.lBtn); break;
             case "r": Tap(joy.rBtn); break;
             case "wait": EngineLoop.Run(n); break;
+            case "click": GameObject.Find(parts[1])?.GetComponent<Button>().onClick.Invoke(); EngineLoop.Run(2); break;
             default: Console.WriteLine("unknown command: " + command); break;
         }
     }
@@ -85,6 +87,9 @@ public static class Host
         if (MenuPanel.GetInstance().gameObject.activeInHierarchy) s += " | 菜单 " + MenuPanel.GetInstance().openUI;
         if (TeleportPanel.GetInstance().gameObject.activeInHierarchy) s += " | 传送界面";
         if (GameManager.GetInstance().BattleSceneBusy()) s += " | 战斗中";
+        GameObject hangup = GameObject.Find("WorldAutoWalkButton"), minutes = GameObject.Find("Minutes");
+        if (hangup != null) s += " | 按钮 " + hangup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        if (minutes != null) s += " | 挂机时长 " + minutes.GetComponent<TMPro.TextMeshProUGUI>().text;
         return s;
     }
 

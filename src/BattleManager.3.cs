@@ -72,10 +72,9 @@ public partial class BattleManager : MonoBehaviour
     List<List<Battler>> _mirrorAppearGroups = new List<List<Battler>>();
     List<string> _mirrorAppearGroupIds = new List<string>();
     Coroutine _mirrorAppearCo;
-    float _mirrorAppearStep;
+    float _mirrorAppearStep = 0.3f;
     const float MirrorAppearCurtainSec = 0.5f;
     const float MirrorAppearMsgSec = 1f;
-    const float AppearStepSec = 0.3f;
 
     // ── 布阵 ──
     Dictionary<string, int> enemyNameDic = new Dictionary<string, int>();
@@ -94,7 +93,6 @@ public partial class BattleManager : MonoBehaviour
         BattleParam.getItems.Clear();
         InitBattlerPlayer();
         InitEnemies();
-        _mirrorAppearStep = AppearStepSec;
         StartMirrorEnemyAppear();
         yield return new WaitUntil(() => _mirrorAppearGroups.Count == 0);
         yield return new WaitForSeconds(MirrorAppearMsgSec);
@@ -292,9 +290,7 @@ public partial class BattleManager : MonoBehaviour
     /// <summary>回大地图：战斗场景退场。</summary>
     void ReturnToMap()
     {
-        var root = transform;
-        while (root.parent != null) root = root.parent;
-        Destroy(root.gameObject);
+        UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(SceneID.Battle);
     }
 
     bool WbAdvanceExtraAction()

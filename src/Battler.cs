@@ -104,7 +104,7 @@ public class Battler : MonoBehaviour
     /// <summary>Item1 = 剩余血量，Item2 &gt; 0 = 打在战车部件上。</summary>
     internal (int, int) TakeDamage(int damage, Battler atker)
     {
-        int partHit = 0;
+        int total = damage, partHit = 0;
         if (tankStat != null)
         {
             // 战车装甲 sp 先挡；打穿的部分打坏一个部件，部件都坏了才伤到人
@@ -119,7 +119,7 @@ public class Battler : MonoBehaviour
         }
         if (actorStat != null) actorStat.hp = Mathf.Max(0, actorStat.hp - damage);
         else enemyHp = Mathf.Max(0, enemyHp - damage);
-        Debug.Log("[Battle] " + battlerName + " 受到 " + (damage + partHit) + " 点伤害，剩余 HP " + GetHp() + (tankStat != null ? " SP " + tankStat.sp : ""));
+        Debug.Log("[Battle] " + battlerName + " 受到 " + total + " 点伤害，剩余 HP " + GetHp() + (tankStat != null ? " SP " + tankStat.sp : ""));
         return (GetHp(), partHit);
     }
 

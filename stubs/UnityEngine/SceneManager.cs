@@ -3,6 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get { return true; } }
+    }
+}
+
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
@@ -21,6 +29,7 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static readonly List<string> loaded = new List<string>();
+        static readonly Dictionary<string, List<GameObject>> roots = new Dictionary<string, List<GameObject>>();
 
         // Host-facing (not Unity API): the code that builds a scene's objects.
         public static void Register(string sceneName, Action build)
@@ -43,9 +52,22 @@ namespace UnityEngine.SceneManagement
                 foreach (GameObject g in EngineLoop.gameObjects.ToList())
                     if (g.transform.parentTransform == null) g.DestroyNow();
                 loaded.Clear();
+                roots.Clear();
             }
             loaded.Add(sceneName);
+            var before = new HashSet<GameObject>(EngineLoop.gameObjects);
             build();
+            roots[sceneName] = EngineLoop.gameObjects.Where(g => !before.Contains(g) && g.transform.parentTransform == null).ToList();
+        }
+
+        // Unloads a scene that LoadScene loaded: destroys the root objects its builder made, at once.
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            if (!loaded.Remove(sceneName)) return null;
+            if (roots.TryGetValue(sceneName, out List<GameObject> made))
+                foreach (GameObject g in made) if (g != null) g.DestroyNow();
+            roots.Remove(sceneName);
+            return new AsyncOperation();
         }
 
         public static Scene GetSceneByName(string name)
@@ -56,6 +78,7 @@ namespace UnityEngine.SceneManagement
         internal static void Clear()
         {
             loaded.Clear();
+            roots.Clear();
         }
     }
 }
