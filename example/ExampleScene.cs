@@ -25,6 +25,7 @@ public static class ExampleScene
         GameObject game = new GameObject("GameManager");
         game.AddComponent<GameManager>();
         game.AddComponent<WorldAutoWalk>();
+        game.AddComponent<BattleSettlementRecovery>();
 
         InputManager input = new GameObject("InputManager").AddComponent<InputManager>();
         MyJoystickController joy = Child("MyJoystick", input.transform).AddComponent<MyJoystickController>();

@@ -7,6 +7,10 @@ internal static class Program
 {
     private static void Main(string[] args)
     {
+        if (args.Length > 0 && args[0] == "--hotfix") { HotfixDemo.Run(); return; }
+        if (args.Length > 0 && args[0] == "--arena") { ArenaDemo.Run(); return; }
+        if (args.Length > 0 && args[0] == "--online") { OnlineDemo.Run(args.Length > 1 ? int.Parse(args[1]) : 7777); return; }
+        if (args.Length > 2 && args[0] == "--team") { TeamDemo.Run(long.Parse(args[1]), long.Parse(args[2]), args.Length > 3 && args[3] == "initiator"); return; }
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
         // Hot resources: the remote root is a setting (README: how to make a local one).
         HunterNet.HotfixUpdater.PatchRoot = Environment.GetEnvironmentVariable("HUNTER_PATCH_ROOT");

@@ -53,6 +53,7 @@ internal class Action_Attack : MonoBehaviour, I_Action
         Action next = () => Hit(bc, hits, i + 1, power, onFinish);
         bm.PlayDefAnim(defAnim, hits[i], () =>
         {
+            BattleFloatEvent.Present(di); // 命中表现（竞技场复播时只有 ReplayImpact）
             // 医疗词条：命中时按伤害回复攻击者，治疗先于伤害入账
             int affix = bc.user.GetBuffIntensity(BuffID.affix_yiliao);
             if (affix > 0 && !di.isMiss && di.damage > 0)

@@ -28,11 +28,13 @@ public class BattleCommand
             originRange = data.range, originTimes = data.times > 0 ? data.times : 1 };
     }
 
-    /// <summary>眼下能用：战车武器没坏且有弹药，炮弹、道具还有，技能还有次数。</summary>
+    /// <summary>眼下能用：乘车时只能用战车的武器，战车武器没坏且有弹药，炮弹、道具还有，技能还有次数。</summary>
     internal bool IsUsable()
     {
         switch (originType)
         {
+            case BattleCommanType.HumanWeapon:
+                return user.tankStat == null;
             case BattleCommanType.TankWeapon:
                 return itemInstance.tankSituation != TankEquipSituation.Broken && itemInstance.ammoNum != 0;
             case BattleCommanType.TankAmmo:

@@ -49,8 +49,7 @@ public partial class BattleManager : MonoBehaviour
     {
         get
         {
-            if (!TeamBattleClient.InTeam) return false;
-            throw new NotImplementedException();
+            return TeamBattleClient.InTeam && _remoteTimedOutTurn == turnNum;
         }
     }
 
@@ -59,8 +58,8 @@ public partial class BattleManager : MonoBehaviour
     {
         get
         {
-            if (!TeamBattleClient.InTeam) return false;
-            throw new NotImplementedException();
+            // 组队中继逐个点名（yourTurn），不开锁步共享窗
+            return false;
         }
     }
 
@@ -91,8 +90,12 @@ public partial class BattleManager : MonoBehaviour
         BattleParam.exp = 0;
         BattleParam.gold = 0;
         BattleParam.getItems.Clear();
+        if (BattleRules.Friendly) BattleFriendlySnapshot.Capture();   // 友好对战：开打前拍快照
+        ServerBattleDropClient.BeginBattle();   // 联网时本场装备掉落交服务端结算
+        TeamBattleClient.OnBattleStart();
         InitBattlerPlayer();
         InitEnemies();
+        TeamBattleClient.OnBattleReady(this);
         StartMirrorEnemyAppear();
         yield return new WaitUntil(() => _mirrorAppearGroups.Count == 0);
         yield return new WaitForSeconds(MirrorAppearMsgSec);
@@ -208,6 +211,7 @@ public partial class BattleManager : MonoBehaviour
             onFinish();
             return;
         }
+        if (BattleRules.LocalArena && !IsCurrentArenaReplay(command)) BattleEventLog.AddAct(command); // 竞技场：每个动作记一笔（复播不记）
         action.ActionStart(command, onFinish);
     }
 
@@ -227,12 +231,21 @@ public partial class BattleManager : MonoBehaviour
     {
         if (_settleStarted) return;
         _settleStarted = true;
+        TeamBattleClient.OnBattleEnd(isEscape);
         commandingBattlers.Clear();
         CountBattleSides(out int playerCount, out int enemyCount);
+        if (BattleRules.LocalArena) { HunterArenaPreview.End(this, playerCount, enemyCount); return; } // 竞技场按比分收场，没有战果
         bool isWin = !isEscape && playerCount > 0 && enemyCount <= 0;
         BattleSnapshotFeature.Clear();
         BattleResult.Fill(playerCount > 0, isWin);
+        BattleEventHooks.EmitPhase("settle", isEscape ? "escape" : isWin ? "win" : "lose");
         if (!isEscape) BattleSEManager.GetInstance().OnBattleEnd(isWin, BattleParam.isBoss);
+        // 联网且有击杀：先等服务端的掉落结算；离线时本机掉落照旧，当场往下走
+        StartCoroutine(ServerBattleDropClient.Settle(isWin, () => ShowBattleEnd(isEscape, isWin)));
+    }
+
+    void ShowBattleEnd(bool isEscape, bool isWin)
+    {
         var msgs = isWin ? SettleWin() : new List<string>();
         if (!isEscape && !isWin) msgs.Add("全灭了……");
         ShowMessages(msgs, 0, () =>
@@ -284,12 +297,15 @@ public partial class BattleManager : MonoBehaviour
             onFinish();
             return;
         }
+        BattleEventHooks.EmitTip(msgs[index]);
         BattleMsgPanel.GetInstance().Open(msgs[index], index == 0, () => ShowMessages(msgs, index + 1, onFinish), false);
     }
 
     /// <summary>回大地图：战斗场景退场。</summary>
     void ReturnToMap()
     {
+        if (BattleRules.Friendly) { BattleFriendlySnapshot.Restore(); BattleRules.ClearFriendly(); }   // 友好对战：结算完回滚
+        TeamBattleClient.OnReturnToMap();
         UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(SceneID.Battle);
     }
 
@@ -313,6 +329,7 @@ public partial class BattleManager : MonoBehaviour
     /// <summary>大回合结束（本数据没有回合末的效果）。</summary>
     void onBigTurnEnd(int endingRound, Action onFinish)
     {
+        if (BattleRules.LocalArena) HunterArenaPreview.OnRoundEnd(endingRound);
         onFinish();
     }
 
@@ -333,8 +350,8 @@ public partial class BattleManager : MonoBehaviour
 
     bool WaitMatePlaybackBeforeNextRound()
     {
-        if (!TeamBattleClient.InTeam) return false;
-        throw new NotImplementedException();
+        // 队友的消息到达即应用，没有要等的回放
+        return false;
     }
 
     void BeginCommandPhase()
@@ -367,6 +384,7 @@ public partial class BattleManager : MonoBehaviour
     /// <summary>指令菜单确认了 battler 的指令。</summary>
     internal void OnCommandConfirmed(Battler battler, BattleCommand command)
     {
+        if (TeamBattleClient.RelayCommand(battler, command)) return; // 被拉进队友战斗：指令交主机执行
         OnNewBattleCommand(battler, command);
         NextOrExecute();
     }
@@ -384,6 +402,7 @@ public partial class BattleManager : MonoBehaviour
             AutoConfirm(next);
             return;
         }
+        if (TeamBattleClient.IsRemoteControlled(next)) { AskMate(next); return; }
         BattleMenuPanel.GetInstance().Active(next);
         StartIdleTimer(next);
     }
@@ -396,8 +415,7 @@ public partial class BattleManager : MonoBehaviour
     /// <summary>出招读秒只在组队时有（队友超时按让过兜底）。</summary>
     void StartIdleTimer(Battler battler)
     {
-        if (!TeamBattleClient.InTeam) return;
-        throw new NotImplementedException();
+        if (TeamBattleClient.IsRemoteControlled(battler)) StartCoroutine(MateIdleTimer(battler));
     }
 
     /// <summary>不由本机玩家指挥、走 AI 的单位（敌人）。</summary>
@@ -429,6 +447,7 @@ public partial class BattleManager : MonoBehaviour
     void ExecuteQueuedCommands()
     {
         BattleMenuPanel.GetInstance().activeUI = null;
+        BattleEventHooks.EmitPhase("order", turnNum.ToString());   // 本回合指令排好序，开始执行
         HandleBattlerCommand();
     }
 

@@ -580,6 +580,7 @@ public partial class BattleManager : MonoBehaviour
         // The gain after the cap: hp 90 of 100 healed by 30 gives 10.
         int applied = defer.GetHp() - before;
         TeamBattleClient.BroadcastHeal(defer, defer.GetHp(), applied); // 本机结算之后立刻广播
+        if (HunterArenaPreview.UsesEngineProbe) BattleEventLog.AddHeal(defer, defer.GetHp(), applied, damageInput.bc?.originId); // ★ 预演探针开着 ⇒ 治疗也记一条
         if (defer.battlerTeam == BattlerTeam.Player)
             BattleMenuPanel.GetInstance().RefreshBottom();
 

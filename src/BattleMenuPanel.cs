@@ -65,6 +65,14 @@ internal class BattleMenuPanel : MonoBehaviour
         }
     }
 
+    /// <summary>技能指令的说明（技能预制上的 I_Description；存档里的技能不记等级，都是 1 级）；别的指令为 null。</summary>
+    internal static string Description(BattleCommand c)
+    {
+        if (c.originType != BattleCommanType.HumanSkill || !DataUtil.TryGetSkillConfig(c.originId, out SkillConfig config)) return null;
+        var des = config.GetComponent<I_Description>();
+        return des != null ? des.GetDescription(1) : null;
+    }
+
     void Update()
     {
         if (activeUI != gameObject || Time.frameCount == openedFrame) return;
@@ -76,6 +84,8 @@ internal class BattleMenuPanel : MonoBehaviour
         {
             cursor = (cursor + (up ? options.Count - 1 : 1)) % options.Count;
             Debug.Log("[BattleMenu] > " + Label(options[cursor]));
+            string des = Description(options[cursor]);
+            if (des != null) Debug.Log("[BattleMenu] " + des);
         }
         else if (joy.aBtn.IsClick())
         {

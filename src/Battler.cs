@@ -12,6 +12,8 @@ public class Battler : MonoBehaviour
     public int battleSeq;
     /// <summary>我方上场位下标（InitForPlayer 的 index）。</summary>
     public int slotIndex;
+    /// <summary>组队时队友的单位：其账号；本机单位为 0。</summary>
+    internal long remoteOwner;
     /// <summary>我方角色；敌人为 null。</summary>
     public ActorStat actorStat;
     /// <summary>乘坐战车时的战车；步战为 null。</summary>
@@ -111,6 +113,7 @@ public class Battler : MonoBehaviour
             int absorbed = Mathf.Min(tankStat.sp, damage);
             tankStat.sp -= absorbed;
             damage -= absorbed;
+            if (absorbed > 0) TankEquipHideSp.Emit(this, null);   // 底盘：装甲变了
             if (damage > 0 && BreakTankPart())
             {
                 partHit = damage;
@@ -131,6 +134,7 @@ public class Battler : MonoBehaviour
         if (ok.Count == 0) return false;
         var part = ok[UnityEngine.Random.Range(0, ok.Count)];
         part.tankSituation = TankEquipSituation.Broken;
+        TankEquipHideSp.Emit(this, part);
         Debug.Log("[Battle] " + battlerName + " 的" + StringUtil.GetNameById(part.id) + "被破坏了");
         return true;
     }

@@ -73,18 +73,19 @@ public class AutoWalkTests
     }
 
     [Theory]
-    [InlineData(1.5f, "Up", 2.5f)]      // straight
-    [InlineData(1.5f, "Left", 2.5f)]    // the west wall: right turn (Up)
-    [InlineData(3.5f, "Left", 2.5f)]    // west and north walls: left turn (Down)
-    [InlineData(3.5f, "Up", 2.5f)]      // north wall, east out of the area, west wall: back
-    public void J6_ShuttleGoesStraightRightLeftThenBack_AndBetweenTheTwoTiles(float y, string facing, float next)
+    [InlineData(1.5f, "Up")]      // straight
+    [InlineData(1.5f, "Left")]    // the west wall: right turn (Up)
+    [InlineData(3.5f, "Left")]    // west and north walls: left turn (Down)
+    [InlineData(3.5f, "Up")]      // north wall, east out of the area, west wall: back
+    public void J6_ShuttleGoesStraightRightLeftThenBack_BetweenTheTwoTiles(float y, string facing)
     {
         EngineLoop.Reset();
         Host.StartNewGame();
         StartAt(-7.5f, y, facing);
-        EngineLoop.RunUntil(() => Player().targetPosition != new Vector3(-7.5f, y, 0), 60);
-        Assert.Equal(new Vector3(-7.5f, next, 0), Player().targetPosition);
-        EngineLoop.RunUntil(() => Player().targetPosition == new Vector3(-7.5f, y, 0), 120);
+        Vector3 origin = new Vector3(-7.5f, y, 0);
+        EngineLoop.RunUntil(() => Player().targetPosition != origin, 60);
+        Assert.Equal(new Vector3(-7.5f, 2.5f, 0), Player().targetPosition);
+        Assert.True(EngineLoop.RunUntil(() => Player().targetPosition == origin, 120));
         Assert.True(Walking());
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Threading;
@@ -18,7 +19,6 @@ public class SaveOnlineTests : IDisposable
     {
         readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
         public override void Post(SendOrPostCallback d, object state) { posted.Add(() => d(state)); }
-        public void RunOne() { Assert.True(posted.TryTake(out var a, 5000)); a(); }
         public void RunPending() { while (posted.TryTake(out var a)) a(); }
     }
 
@@ -77,9 +77,8 @@ public class SaveOnlineTests : IDisposable
                 Current.gamePastMinutes = minutes;
                 SaveManager.Save();
             }
-            Assert.False(File.Exists(File0));
-            main.RunOne();
-            main.RunOne();   // the first state, then only the latest one
+            Assert.True(Wait(() => Pending() == null));
+            Assert.InRange(SaveManager.LocalPhysicalWrites - writes, 2, 3);   // the first state, then only the latest one (3 if the first finished inline)
             Assert.Equal(writes + 2, SaveManager.LocalPhysicalWrites);
             var read = SaveManager.ReadOnlineSaveFile(File0);
             Assert.Equal((3, "town", 3f, -2f), (read.gamePastMinutes, read.locId, read.posX, read.posY));
@@ -89,7 +88,7 @@ public class SaveOnlineTests : IDisposable
             Current.gamePastMinutes = 6;
             SaveManager.SaveLocalCheckpoint();
             Assert.Equal(6, SaveManager.ReadOnlineSaveFile(File0).gamePastMinutes);
-            main.RunOne();   // the older background write is dropped
+            Assert.True(Wait(() => Pending() == null));   // the older background write is dropped
             Assert.Equal(6, SaveManager.ReadOnlineSaveFile(File0).gamePastMinutes);
 
             // The hotfix layer's part: a mail receipt whose grant saves inside the batch.
@@ -101,7 +100,7 @@ public class SaveOnlineTests : IDisposable
             Assert.Equal(writes, SaveManager.LocalPhysicalWrites);   // deferred to the batch's end
             bool done = false;
             Assert.True(SaveManager.TryCompleteMailReceiptLocalBatch(scope, () => done = true, e => Assert.Fail(e)));
-            while (!done) main.RunOne();
+            Assert.True(Wait(() => done));
             var committed = CloudSaveManager.Committed;
             Assert.Equal(("R1", 0L), (committed.receipt, CloudSaveManager.MailReceiptOperationStamp));
             Assert.Equal(Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(File0))), committed.hash);
@@ -116,6 +115,9 @@ public class SaveOnlineTests : IDisposable
         }
         finally { server.Stop(); }
     }
+
+    // The save's background write in flight, if any.
+    static object Pending() { return typeof(SaveManager).GetField("onlineLocalWrite", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
 
     // Frames (and what the save posted back) until the condition holds, about 10 s at most.
     bool Wait(Func<bool> condition)

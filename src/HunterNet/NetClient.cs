@@ -31,7 +31,7 @@ namespace HunterNet
             internal bool open;
         }
 
-        // state: 0 回复，1 连上，2 断开
+        // state: 0 回复，1 连上，2 断开，3 推送
         private struct Incoming
         {
             internal Link link;
@@ -48,6 +48,8 @@ namespace HunterNet
 
         /// <summary>连上（true）或断开、连不上（false）时在主线程调用</summary>
         internal Action<bool> OnLink;
+        /// <summary>服务器主动推送（票号 0）时以其 data 在主线程调用</summary>
+        internal Action<string> OnPush;
 
         /// <summary>正在连接或已连上</summary>
         internal bool HasLink => link != null;
@@ -111,6 +113,10 @@ namespace HunterNet
                     pending.Remove(m.ticket);
                     onReply(new NetReply { code = m.code, data = m.data });
                 }
+                else if (m.state == 3)
+                {
+                    if (m.link == link) OnPush?.Invoke(m.data);
+                }
                 else if (m.link == link)
                 {
                     if (m.state == 1)
@@ -145,7 +151,8 @@ namespace HunterNet
                 while ((line = reader.ReadLine()) != null)
                 {
                     var reply = JObject.Parse(line);
-                    inbox.Enqueue(new Incoming { link = l, ticket = (long)reply["ticket"],
+                    long ticket = (long)reply["ticket"];
+                    inbox.Enqueue(new Incoming { link = l, state = ticket == 0 ? 3 : 0, ticket = ticket,
                         code = (int)reply["code"], data = (string)reply["data"] });
                 }
             }

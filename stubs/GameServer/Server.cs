@@ -46,6 +46,8 @@ namespace GameServer
         {
             Handlers[SignInOp] = SignIn;
             Handlers[CloudSaveHandler.Op] = CloudSaveHandler.Handle;
+            Handlers[TeamRelayHandler.Op] = TeamRelayHandler.Handle;
+            BattleSettleHandler.Register(Handlers);
         }
 
         /// <summary>Listens on 127.0.0.1:port; 0 takes a free port.</summary>
@@ -101,7 +103,7 @@ namespace GameServer
                     int op = (int)request["op"];
                     var (code, data) = Dispatch(s, op, (string)request["data"]);
                     Console.WriteLine("[GameServer] " + s.AccountId + "/" + s.ServerId + " op " + op + " -> " + code);
-                    writer.WriteLine(JsonConvert.SerializeObject(new { ticket = (long)request["ticket"], code, data }));
+                    lock (s) writer.WriteLine(JsonConvert.SerializeObject(new { ticket = (long)request["ticket"], code, data }));
                 }
             }
             catch (Exception)

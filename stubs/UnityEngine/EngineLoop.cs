@@ -27,8 +27,9 @@ namespace UnityEngine
         {
             if (booted) return;
             booted = true;
-            // The host's thread is the main thread: awaits in game code continue on the frame loop, as in Unity.
-            SynchronizationContext.SetSynchronizationContext(MainThread);
+            // The host's thread is the main thread: awaits in game code continue on the frame loop, as in Unity
+            // (unless the host brought its own context).
+            if (SynchronizationContext.Current == null) SynchronizationContext.SetSynchronizationContext(MainThread);
             var methods = new List<KeyValuePair<int, MethodInfo>>();
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {

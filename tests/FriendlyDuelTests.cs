@@ -1,0 +1,29 @@
+using System.Linq;
+using Xunit;
+
+// J13: a friendly duel is rolled back when it settles.
+public class FriendlyDuelTests : BattleHarness
+{
+    [Fact]
+    public void FriendlyDuelLeavesHpSkillUsesArmourAndAmmoAsBefore()
+    {
+        var cannon = BoardTank(5);
+        var tank = SaveManager.GetSavePlayer().tanks[0];
+        var skill = new SkillInstance { id = "pojia", useTimesLeft = 1 };
+        Hero.skills.Add(skill);
+        BattleRules.Friendly = true;
+        // 先开炮，再用破甲（菜单显示它的说明），之后空手打：狗打穿装甲、打坏主炮，再伤到人
+        Play(() => cannon.ammoNum == 8 ? "大炮（弹8）" : skill.useTimesLeft > 0 ? "破甲（剩1）" : null, () => Hero.hp < 60 && skill.useTimesLeft == 0);
+        Assert.Equal(7, cannon.ammoNum);
+        Assert.Equal(0, tank.sp);
+        Assert.Contains(log, l => l.text == "[BattleMenu] 使一名敌人的防御降低<color=#a0e646>50</color>%，直到战斗结束。");
+        PlayToEnd(() => null);
+
+        Assert.True(BattleResult.Ended);
+        Assert.Equal(60, Hero.hp);
+        Assert.Equal(1, skill.useTimesLeft);
+        Assert.Equal(5, tank.sp);
+        Assert.Equal(8, cannon.ammoNum);
+        Assert.False(BattleRules.Friendly);
+    }
+}
