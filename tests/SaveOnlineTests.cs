@@ -79,7 +79,6 @@ public class SaveOnlineTests : IDisposable
             }
             Assert.True(Wait(() => Pending() == null));
             Assert.InRange(SaveManager.LocalPhysicalWrites - writes, 2, 3);   // the first state, then only the latest one (3 if the first finished inline)
-            Assert.Equal(writes + 2, SaveManager.LocalPhysicalWrites);
             var read = SaveManager.ReadOnlineSaveFile(File0);
             Assert.Equal((3, "town", 3f, -2f), (read.gamePastMinutes, read.locId, read.posX, read.posY));
 
