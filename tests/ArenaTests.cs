@@ -40,6 +40,7 @@ public class ArenaTests : IDisposable
         HunterArenaPreview.UsesEngineProbe = false;
         if (HunterArenaPreview.InMatch && BattleManager.GetInstance() != null) HunterArenaPreview.End(BattleManager.GetInstance(), 0, 0);
         EngineLoop.Reset();
+        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
     }
 
     void OnLog(string text, string stack, LogType type) { log.Add(text); }

@@ -47,6 +47,7 @@ public class BattleTests : IDisposable
     {
         Application.logMessageReceived -= OnLog;
         EngineLoop.Reset();
+        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
     }
 
     void OnLog(string text, string stack, LogType type)

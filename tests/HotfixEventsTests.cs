@@ -41,6 +41,7 @@ public abstract class BattleHarness : IDisposable
         HotfixBridge.Handler = null;
         BattleRules.ClearFriendly();
         EngineLoop.Reset();
+        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
     }
 
     void OnLog(string text, string stack, LogType type) { log.Add((text, type)); }

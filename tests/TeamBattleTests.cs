@@ -59,6 +59,7 @@ public class TeamBattleTests : IDisposable
         mate.Close();
         EngineLoop.Reset();
         server.Stop();
+        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
     }
 
     void OnLog(string text, string stack, LogType type)
