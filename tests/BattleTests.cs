@@ -7,84 +7,11 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // J10: the battle from its scene to the result, driven through the joystick like a player.
-public class BattleTests : IDisposable
+public class BattleTests : BattleHarness
 {
-    readonly List<string> msgs = new List<string>();
-    readonly string dir = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N"));
-    MyJoystickController joy;
-
     public BattleTests()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = dir;
-        Application.logMessageReceived += OnLog;
-        UnityEngine.Random.InitState(7);
-        SaveManager.New(0);
-        BattleParam.banEscape = false;
         BattleParam.locId = "test";
-        Boot();
-    }
-
-    /// <summary>The host's persistent part: joystick, sound, and the Battle scene's builder.</summary>
-    void Boot()
-    {
-        SceneManager.Register(SceneID.Battle, BattleScene.Build);
-        var input = new GameObject("InputManager").AddComponent<InputManager>();
-        joy = new GameObject("Joystick").AddComponent<MyJoystickController>();
-        joy.arrowUpBtn = new GameObject("Up").AddComponent<ButtonExtension>();
-        joy.arrowDownBtn = new GameObject("Down").AddComponent<ButtonExtension>();
-        joy.arrowLeftBtn = new GameObject("Left").AddComponent<ButtonExtension>();
-        joy.arrowRightBtn = new GameObject("Right").AddComponent<ButtonExtension>();
-        joy.aBtn = new GameObject("A").AddComponent<ButtonExtension>();
-        joy.bBtn = new GameObject("B").AddComponent<ButtonExtension>();
-        input.myJoystickController = joy;
-        var se = new GameObject("AudioSEManager");
-        se.AddComponent<AudioSource>();
-        se.AddComponent<AudioSEManager>();
-    }
-
-    public void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        EngineLoop.Reset();
-        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
-    }
-
-    void OnLog(string text, string stack, LogType type)
-    {
-        if (text.StartsWith("[BattleMsg] ")) msgs.Add(text.Substring(12));
-    }
-
-    static ActorStat Hero { get { return SaveManager.GetSavePlayer().actors[0]; } }
-
-    static void Start(string group)
-    {
-        BattleParam.enemyGroupPrefab = Resources.Load<GameObject>("Prefab/EnemyGroup/" + group);
-        BattleResult.MarkStart("test");
-        SceneManager.LoadScene(SceneID.Battle, LoadSceneMode.Additive);
-    }
-
-    /// <summary>Plays until done() holds: the menu option that choose() names (null = the first) is picked with Down and A, targets with A.</summary>
-    void Play(Func<string> choose, Func<bool> done)
-    {
-        Assert.True(EngineLoop.RunUntil(() =>
-        {
-            var menu = BattleMenuPanel.GetInstance();
-            if (done() || menu == null) return done();
-            if (menu.IsUIEnable(BattleTargetPanel.GetInstance().gameObject)) joy.aBtn.OnPointerClick();
-            else if (menu.IsUIEnable(menu.gameObject))
-            {
-                string want = choose();
-                int index = want == null ? 0 : menu.options.FindIndex(c => BattleMenuPanel.Label(c) == want);
-                if (menu.cursor == index) joy.aBtn.OnPointerClick(); else joy.arrowDownBtn.OnPointerClick();
-            }
-            return false;
-        }, 60000));
-    }
-
-    void PlayToEnd(Func<string> choose)
-    {
-        Play(choose, () => BattleResult.Ended && BattleManager.GetInstance() == null);
     }
 
     [Fact]
@@ -243,6 +170,6 @@ public class BattleTests : IDisposable
         Assert.Equal(2, manager.turnNum);
         Assert.Equal(before, manager.battlers.ToDictionary(BattleUnitId.KeyOf, b => b.GetHp()));
         PlayToEnd(() => null);
-        Assert.False(File.Exists(Path.Combine(dir, "BattleSnapshot.json")));
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "BattleSnapshot.json")));
     }
 }

@@ -13,29 +13,14 @@ using Xunit;
 
 // J15: the game (account 1001) in a team through the server stand-in's relay; the test plays the mate's
 // client (account 2001) with a raw NetClient speaking the relay protocol.
-public class TeamBattleTests : IDisposable
+public class TeamBattleTests : BattleHarness
 {
     readonly Server server = new Server();
     readonly NetClient mate = new NetClient();
     readonly List<JObject> pushes = new List<JObject>();
-    readonly List<string> msgs = new List<string>();
-    MyJoystickController joy;
 
     public TeamBattleTests()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "team-tests-" + Guid.NewGuid().ToString("N"));
-        Application.logMessageReceived += OnLog;
-        UnityEngine.Random.InitState(7);
-        SaveManager.New(0);
-        SceneManager.Register(SceneID.Battle, BattleScene.Build);
-        var input = new GameObject("InputManager").AddComponent<InputManager>();
-        joy = new GameObject("Joystick").AddComponent<MyJoystickController>();
-        foreach (var f in new[] { "arrowUpBtn", "arrowDownBtn", "arrowLeftBtn", "arrowRightBtn", "aBtn", "bBtn" })
-            typeof(MyJoystickController).GetField(f).SetValue(joy, new GameObject(f).AddComponent<ButtonExtension>());
-        input.myJoystickController = joy;
-        new GameObject("SE").AddComponent<AudioSEManager>();
-
         server.Start(0);
         ServerConfig.Port = server.Port;
         var net = new GameObject("NetManager").AddComponent<NetManager>();
@@ -52,19 +37,12 @@ public class TeamBattleTests : IDisposable
         Assert.True(Wait(() => TeamBattleClient.InTeam));
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
         TeamBattleClient.Leave();
         mate.Close();
-        EngineLoop.Reset();
+        base.Dispose();
         server.Stop();
-        try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
-    }
-
-    void OnLog(string text, string stack, LogType type)
-    {
-        if (text.StartsWith("[BattleMsg] ")) msgs.Add(text.Substring(12));
     }
 
     bool Wait(Func<bool> condition)
