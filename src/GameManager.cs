@@ -237,9 +237,6 @@ internal class GameManager : MonoBehaviour
         BattleParam.isBoss = false;
         BattleParam.banEscape = false;
         BattleParam.storySoloActorId = null;
-        BattleParam.exp = 0;
-        BattleParam.gold = 0;
-        BattleParam.getItems.Clear();
         BattleResult.MarkStart(BattleRules.Tag);
         AutoWalk.NoteRandomEncounter();
         SceneManager.LoadScene(SceneID.Battle, LoadSceneMode.Additive);
