@@ -14,8 +14,11 @@ public static class ExampleScene
     public static GameObject DoorClosed;
     public static ConveyerControl Belt;
 
+    // Every start comes here first: the engine starts as Unity's player does, its start-up hooks (the legacy profile
+    // import) before the first scene and before any save is read.
     public static void Register()
     {
+        EngineLoop.Boot();
         SceneManager.Register(SceneID.Game, BuildGame);
         SceneManager.Register(SceneID.Battle, BattleScene.Build);
     }

@@ -39,19 +39,22 @@ public static class Host
         }
     }
 
-    // Holds the arrow until n moves have started (or none starts for 20 frames), then lets go and waits until the player stands still.
+    // Holds the arrow until n moves have started (or none starts in 20 frames of standing still), then lets go, lets the
+    // game see the release and waits until the player stands still.
     static void Hold(ButtonExtension arrow, int steps)
     {
         PlayerContorlNew player = Player();
+        bool Still() => !player.isMovingFlag && player.transform.position == player.targetPosition;
         arrow.OnPointerDown();
         for (int started = 0, idle = 0; started < steps && idle < 20; )
         {
             Vector3 target = player.targetPosition;
             EngineLoop.Step();
-            if (player.targetPosition != target) { started++; idle = 0; } else idle++;
+            if (player.targetPosition != target) { started++; idle = 0; } else if (Still()) idle++;
         }
         arrow.OnPointerUp();
-        EngineLoop.RunUntil(() => !player.isMovingFlag && player.transform.position == player.targetPosition, 600);
+        EngineLoop.Step();
+        EngineLoop.RunUntil(Still, 600);
     }
 
     // A tap lands on the narration box when it covers the screen, else on the button.

@@ -58,6 +58,9 @@ public static class OnlineDemo
         }
         Frames(360, () => false);   // 再过一轮补结算：不会重复发放
         Console.WriteLine(Bag("结束时"));
+        // 到此输入结束，退出游戏：存档落盘，推云（op 20）在节流之后
+        EngineLoop.SendApplicationMessage("OnApplicationQuit");
+        Frames((int)((CloudSaveManager.PushInterval + 1) / EngineLoop.FrameTime), () => false);
         UnityEngine.Object.Destroy(net.gameObject);
         EngineLoop.Step();
     }
@@ -83,7 +86,7 @@ public static class OnlineDemo
     {
         var save = SaveManager.GetSavePlayer();
         string Show(ItemInstance i) => i.id + "×" + i.num + (i.instanceId == null ? "" : "(" + i.instanceId.Substring(0, 8) + ")");
-        return when + "：背包 [" + string.Join(", ", save.items.Select(Show)) + "] 仓库 [" + string.Join(", ", save.warehouseList.Select(Show))
+        return when + "：金钱 " + save.gold + " 背包 [" + string.Join(", ", save.items.Select(Show)) + "] 仓库 [" + string.Join(", ", save.warehouseList.Select(Show))
             + "] 待结算 " + Pending();
     }
 }

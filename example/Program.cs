@@ -2,6 +2,7 @@
 // (standard input, or the file given as argument), printing what the game did after each.
 using System;
 using System.IO;
+using UnityEngine;
 
 internal static class Program
 {
@@ -26,5 +27,7 @@ internal static class Program
             Host.Run(line);
             Console.WriteLine(Host.Status());
         }
+        // The input has ended: the game is left, as Unity quits it.
+        EngineLoop.SendApplicationMessage("OnApplicationQuit");
     }
 }

@@ -55,6 +55,12 @@ internal class GameManager : MonoBehaviour
         control.SwitchMoveable(true);
     }
 
+    /// <summary>离开游戏时存档（联网时标脏推云）</summary>
+    void OnApplicationQuit()
+    {
+        SaveManager.Save();
+    }
+
     /// <summary>挂在同一物体上的挂机助手</summary>
     internal WorldAutoWalk AutoWalk { get { return GetComponent<WorldAutoWalk>(); } }
 

@@ -90,7 +90,7 @@ public class AutoWalkTests
     }
 
     [Fact]
-    public void J6_StopsOnArrow_AreaChange_TimeOut_LostConnection()
+    public void J6_StopsOnArrow_AreaChange_TimeOut_LostConnection_Pause()
     {
         EngineLoop.Reset();
         Host.StartNewGame();
@@ -124,6 +124,10 @@ public class AutoWalkTests
             Assert.False(Walking());
         }
         finally { SaveManager.OnlineMode = false; }
+
+        StartAt(-7.5f, 1.5f, "Up");
+        EngineLoop.SendApplicationMessage("OnApplicationPause", true);
+        Assert.False(Walking());
     }
 
     [Fact]

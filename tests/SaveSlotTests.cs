@@ -75,6 +75,15 @@ public class SaveSlotTests : IDisposable
     }
 
     [Fact]
+    public void LeavingTheGameWritesTheSlot()
+    {
+        Host.StartNewGame();
+        Assert.False(SaveManager.IsSaveFileExist(0));
+        EngineLoop.SendApplicationMessage("OnApplicationQuit");
+        Assert.True(SaveManager.IsSaveFileExist(0));
+    }
+
+    [Fact]
     public void ActorNameIsTheSavedNameElseTheId()
     {
         SaveManager.New(0);

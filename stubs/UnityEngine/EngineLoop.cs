@@ -27,6 +27,9 @@ namespace UnityEngine
         {
             if (booted) return;
             booted = true;
+            // The player starts with its data folders in place.
+            System.IO.Directory.CreateDirectory(Application.dataPath);
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
             // The host's thread is the main thread: awaits in game code continue on the frame loop, as in Unity
             // (unless the host brought its own context).
             if (SynchronizationContext.Current == null) SynchronizationContext.SetSynchronizationContext(MainThread);
@@ -81,6 +84,13 @@ namespace UnityEngine
             {
                 for (int n = posted.Count; n > 0 && posted.TryDequeue(out var item); n--) item.Item1(item.Item2);
             }
+        }
+
+        // The application messages Unity sends every live behaviour: OnApplicationFocus(bool), OnApplicationPause(bool), OnApplicationQuit().
+        public static void SendApplicationMessage(string message, object arg = null)
+        {
+            foreach (MonoBehaviour b in Ordered().ToList())
+                if (b.isActiveAndEnabled) Send(b, message, arg);
         }
 
         public static void Run(int frames)
