@@ -35,7 +35,7 @@ internal class Action_Attack : MonoBehaviour, I_Action
         if (BattleRules.NoConsume) return;
         if (bc.originType == BattleCommanType.TankWeapon && bc.itemInstance.ammoNum > 0)
             bc.itemInstance.ammoNum = Mathf.Max(0, bc.itemInstance.ammoNum - Mathf.Max(1, bc.originTimes));
-        else if (bc.originType == BattleCommanType.TankAmmo && --bc.itemInstance.num <= 0)
+        else if (bc.originType == BattleCommanType.TankAmmo && --bc.itemInstance.num <= 0 && !BattleRules.Friendly) // 友好对战：用完的留着等回滚
             bc.user.tankStat.ammos.Remove(bc.itemInstance);
     }
 

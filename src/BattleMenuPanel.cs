@@ -31,7 +31,7 @@ internal class BattleMenuPanel : MonoBehaviour
         this.battler = battler;
         options = battler.GetBattleCommandPageAtk(0, 99).Item1;
         foreach (var item in SaveManager.GetSavePlayer().items)
-            if (item.num > 0 && DataUtil.TryGetItemData(item.id, out ItemData data) && data.GetComponent<I_Action>() != null)
+            if (BattleManager.GetInstance().AvailableArenaItemCount(item) > 0 && DataUtil.TryGetItemData(item.id, out ItemData data) && data.level == 0 && data.GetComponent<I_Action>() != null)
                 options.Add(BattleCommand.NewForItem(battler, BattleCommanType.HumanItem, item, data, 0));
         options.Add(BattleCommand.NewForFangyu(battler));
         options.Add(new BattleCommand { user = battler, originType = BattleCommanType.Yanhu, originRange = AttackRange.Self });

@@ -153,6 +153,7 @@ internal static class HunterArenaPreview
         InMatch = false;
         SkipSave = false;
         BattleRules.NoDrop = false;
+        if (BattleRules.Friendly) BattleFriendlySnapshot.Restore();   // 友好对战：和 ReturnToMap 一样先回滚
         BattleRules.ClearFriendly();
         manager.EndArena("对战结束 " + playerScore + ":" + enemyScore + "，" + result + "！");
     }

@@ -131,6 +131,19 @@ public class BattleTests : BattleHarness
     }
 
     [Fact]
+    public void MenuOffersOnlyUsableItemsNotYetAskedForThisRound()
+    {
+        var save = SaveManager.GetSavePlayer();
+        save.actors.Add(new ActorStat { id = "sub3", level = 1, hp = 60 });
+        save.items.Add(new ItemInstance { id = "shouqiang", num = 1 });
+        save.items.Add(new ItemInstance { id = "huifuyao", num = 1 });
+        // 主角挑了唯一的回复药，队友的菜单里就没有它了；手枪是装备，不当道具
+        Play(() => "回复药×1", () => log.Exists(l => l.text.StartsWith("[BattleMenu] sub3：")));
+        Assert.Contains(log, l => l.text == "[BattleMenu] main1：攻击 | 回复药×1 | 防御 | 掩护 | 逃跑");
+        Assert.Contains(log, l => l.text == "[BattleMenu] sub3：攻击 | 防御 | 掩护 | 逃跑");
+    }
+
+    [Fact]
     public void HurtLegendEnemyMutatesAtRoundEnd()
     {
         var ant = Resources.Load<GameObject>("Prefab/EnemyGroup/Ants").transform.GetChild(0).GetComponent<Battler>();

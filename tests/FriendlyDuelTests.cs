@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -25,5 +26,30 @@ public class FriendlyDuelTests : BattleHarness
         Assert.Equal(5, tank.sp);
         Assert.Equal(8, cannon.ammoNum);
         Assert.False(BattleRules.Friendly);
+    }
+
+    [Fact]
+    public void UsedUpPotionAndShellAreBackAfterAFriendlyBattleAndArenaMatch()
+    {
+        BoardTank(120);
+        var shell = new ItemInstance { id = "paodan", num = 1 };
+        var potion = new ItemInstance { id = "huifuyao", num = 1 };
+        var save = SaveManager.GetSavePlayer();
+        save.tanks[0].ammos.Add(shell);
+        save.items.Add(potion);
+        Hero.hp = 30;
+        // 友好对战、友好竞技各一场：用光最后一瓶药、最后一发炮弹，出来还是原物原数，血量照旧
+        foreach (Action start in new Action[] { () => Start("Dogs"), HunterArenaPreview.StartMatch })
+        {
+            BattleRules.Friendly = true;
+            BattleRules.PvpOppTeamJson = "{\"actors\":[{\"id\":\"sub1\",\"level\":1,\"hp\":40}]}";
+            start();
+            Play(() => potion.num > 0 ? "回复药×1" : shell.num > 0 ? "穿甲弹×1" : null, () => BattleManager.GetInstance() == null);
+            Assert.Contains("main1使用了回复药！", msgs);
+            Assert.Equal((30, 1, 1), (Hero.hp, shell.num, potion.num));
+            Assert.Same(shell, save.tanks[0].ammos.Single());
+            Assert.Same(potion, save.items.Single());
+            msgs.Clear();
+        }
     }
 }
