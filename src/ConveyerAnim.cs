@@ -116,6 +116,7 @@ public class ConveyerAnim : MonoBehaviour
 
                 GameManager.GetInstance().isFrozenStep = false;
                 GameManager.GetInstance().player.GetComponent<PlayerContorlNew>().canOperate = true;
+                GameManager.GetInstance().player.GetComponent<PlayerContorlNew>().SetMoveSpeed(null, null);
             }
         }
     }

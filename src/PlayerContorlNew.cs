@@ -580,7 +580,7 @@ public class PlayerContorlNew : MonoBehaviour
         GameObject autoEvent = null;
         foreach (var item in stayTriggerObj) {
             if (item == null) {
-                return;
+                continue;
             }
             if (item.layer == 10) {
                 tp = item;

@@ -48,6 +48,7 @@ public class HotResTests : IDisposable
         Application.streamingAssetsPath = streaming;
         Application.persistentDataPath = persistent;
         DataUtil.enemyConfigDic.Remove("Slime");
+        DataUtil.enemyConfigDic.Remove("Boss");
         if (Directory.Exists(root)) Directory.Delete(root, true);
     }
 
@@ -164,6 +165,10 @@ public class HotResTests : IDisposable
         File.WriteAllText(Path.Combine(Resources.Root, "Prefab", "EnemyConfig", "Slime.json"),
             "{\"name\":\"Slime\",\"components\":[{\"type\":\"EnemyConfig\",\"fields\":{\"id\":\"Slime\",\"hpMax\":30}}]}");
         File.WriteAllText(Path.Combine(Resources.Root, "Prefab", "EnemyConfig", "Hero.json"), "{\"name\":\"BuiltinHero\"}");
+        string boss = "{\"Boss\":{\"components\":[{\"type\":\"EnemyConfig\",\"fields\":{\"id\":\"Boss\",\"hpMax\":99}}]}}";
+        File.WriteAllText(Path.Combine(Remote, "boss.bundle"), boss);   // a hot enemy config: its prefab JSON in the bundle
+        string manifest = Path.Combine(Remote, "HunterGame_1.0.0.json");
+        File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("\"size\":4", "\"size\":" + boss.Length));
         RunUpdate();
 
         Assert.Equal("Hero", HotRes.LoadPrefab("Prefab/EnemyConfig", "Hero").name);
@@ -172,5 +177,6 @@ public class HotResTests : IDisposable
         EnemyConfig slime = HotRes.LoadEnemyConfig("Slime");
         Assert.Equal(30, slime.hpMax);
         Assert.Same(slime, DataUtil.enemyConfigDic["Slime"]);
+        Assert.Equal(99, HotRes.LoadEnemyConfig("Boss").hpMax);
     }
 }

@@ -113,7 +113,17 @@ public class MapTests
         Assert.Equal(1, save.GetEventStat("e_dogs"));
 
         Host.Run("up 1");
-        Host.Run("right 1");                    // onto the teleport
+        GameObject gone = new GameObject("Gone");   // another trigger under the player, destroyed as the step onto the teleport ends
+        gone.transform.position = new Vector3(3f, 1.5f, 0);
+        gone.AddComponent<BoxCollider2D>().size = new Vector2(2, 1);
+        gone.GetComponent<BoxCollider2D>().isTrigger = true;
+        EngineLoop.Step();
+        ButtonExtension right = InputManager.GetInstance().myJoystickController.arrowRightBtn;
+        right.OnPointerDown();
+        EngineLoop.RunUntil(() => Host.PlayerPosition() == new Vector3(3.5f, 1.5f, 0));
+        right.OnPointerUp();
+        Object.Destroy(gone);
+        EngineLoop.Run(2);
         AssertAt(-7.5f, 3.5f);
 
         save.penwuId = PropConstant.suodi;
@@ -191,6 +201,9 @@ public class MapTests
         Host.Run("left 1");
         AssertAt(-4.5f, -0.5f);
         Assert.True(Player().canOperate);
+        Host.Run("right 5");                    // walked off against the belt: plain floor at the normal speed again
+        AssertAt(0.5f, -0.5f);
+        Assert.Equal(Player().moveSpeedOrigin, Player().moveSpeed);
     }
 
     [Fact]

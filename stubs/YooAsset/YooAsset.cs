@@ -6,14 +6,16 @@
 // Built-in folder (default StreamingAssets/yoo/<package>): BuildinCatalog.bytes = {"files":["hero.bundle"]}, the files shipped in the build.
 // Cache (default persistentDataPath/yoo/<package>): the downloaded files.
 // Operations advance once a frame from a driver object, from the frame after they are asked; a remote read waits up to its timeout.
-// Assets of listed locations load as blank placeholders named by the location (a GameObject one is an empty scene object:
-// the engine stand-in has no public way to make an inert asset).
+// Assets of listed locations load as blank placeholders named by the location (a GameObject one is an empty scene object),
+// except a GameObject whose bundle (cached, else built in) is a JSON object {"<asset>":{prefab JSON},..}: with the prefab JSON
+// in the form Resources reads (stubs/UnityEngine/Resources.cs) it is built from that as an inert prefab (art stays blank).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace YooAsset
@@ -337,6 +339,7 @@ namespace YooAsset
         internal readonly string PackageName;
         IRemoteServices remote;
         string cacheRoot;
+        string buildinRoot;
         HashSet<string> buildinFiles;
         PackageManifest manifest;
         HashSet<string> locations;
@@ -409,7 +412,7 @@ namespace YooAsset
             Directory.CreateDirectory(cacheRoot);
             buildinFiles = new HashSet<string>();
             if (parameters.BuildinFileSystemParameters == null) return;
-            string buildinRoot = parameters.BuildinFileSystemParameters.PackageRoot ?? Path.Combine(Application.streamingAssetsPath, "yoo", PackageName);
+            buildinRoot = parameters.BuildinFileSystemParameters.PackageRoot ?? Path.Combine(Application.streamingAssetsPath, "yoo", PackageName);
             string catalogFile = Path.Combine(buildinRoot, "BuildinCatalog.bytes");
             BuildinCatalog catalog;
             try
@@ -471,12 +474,29 @@ namespace YooAsset
             string key = type.FullName + ":" + location;
             UnityEngine.Object asset;
             if (placeholders.TryGetValue(key, out asset) && asset != null) return asset;
-            if (type == typeof(GameObject)) asset = new GameObject(location);
+            if (type == typeof(GameObject)) asset = Prefab(location) ?? new GameObject(location);
             else if (type == typeof(Sprite)) asset = Sprite.Create(new Texture2D(1, 1) { name = location }, new Rect(0f, 0f, 1f, 1f), Vector2.zero, 100f, 0, SpriteMeshType.FullRect, new Vector4());
             else asset = (UnityEngine.Object)Activator.CreateInstance(type, true);
             asset.name = location;
             placeholders[key] = asset;
             return asset;
+        }
+
+        // The location's prefab from its bundle's JSON; null when the bundle is not JSON or does not hold it.
+        GameObject Prefab(string location)
+        {
+            string file = manifest.Files.First(f => f.Assets != null && f.Assets.Contains(location)).Name;
+            string path = File.Exists(CachePath(file)) || buildinRoot == null ? CachePath(file) : Path.Combine(buildinRoot, file);
+            JObject bundle;
+            try
+            {
+                bundle = JObject.Parse(File.ReadAllText(path));
+            }
+            catch (JsonReaderException)
+            {
+                return null;
+            }
+            return bundle[location] is JObject prefab ? Resources.BuildPrefab(prefab, location) : null;
         }
     }
 
