@@ -24,7 +24,6 @@ public static class OnlineDemo
         ExampleScene.Register();
         SaveManager.BindOnlineAccount(Account);
         string file = Path.Combine(Application.persistentDataPath, "DataOnline_" + Account + ".save");
-        Directory.CreateDirectory(Application.persistentDataPath);
         SaveManager.EnterOnlineCloud(SaveManager.ReadOnlineSaveFile(file) ?? new SavePlayer { saveVersion = ConstantSet.SAVE_VERSION_LIMIT });
         Console.WriteLine("联网存档 " + file);
         SceneManager.LoadScene(SceneID.Game);

@@ -89,8 +89,7 @@ namespace UnityEngine
         // The application messages Unity sends every live behaviour: OnApplicationFocus(bool), OnApplicationPause(bool), OnApplicationQuit().
         public static void SendApplicationMessage(string message, object arg = null)
         {
-            foreach (MonoBehaviour b in Ordered().ToList())
-                if (b.isActiveAndEnabled) Send(b, message, arg);
+            ForEachBehaviour(message, arg);
         }
 
         public static void Run(int frames)
@@ -192,10 +191,10 @@ namespace UnityEngine
             }
         }
 
-        static void ForEachBehaviour(string message)
+        static void ForEachBehaviour(string message, object arg = null)
         {
             foreach (MonoBehaviour b in Ordered())
-                if (b.started && FindMessage(b.GetType(), message) != null && b.isActiveAndEnabled) Send(b, message);
+                if (b.started && FindMessage(b.GetType(), message) != null && b.isActiveAndEnabled) Send(b, message, arg);
         }
 
         static MethodInfo FindMessage(Type type, string message)

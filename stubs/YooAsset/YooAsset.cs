@@ -7,7 +7,7 @@
 // Cache (default persistentDataPath/yoo/<package>): the downloaded files.
 // Operations advance once a frame from a driver object, from the frame after they are asked; a remote read waits up to its timeout.
 // Assets of listed locations load as blank placeholders named by the location (a GameObject one is an empty scene object),
-// except a GameObject whose bundle (cached, else built in) is a JSON object {"<asset>":{prefab JSON},..}: with the prefab JSON
+// except a GameObject whose bundle (built in, else cached) is a JSON object {"<asset>":{prefab JSON},..}: with the prefab JSON
 // in the form Resources reads (stubs/UnityEngine/Resources.cs) it is built from that as an inert prefab (art stays blank).
 using System;
 using System.Collections.Generic;
@@ -486,7 +486,7 @@ namespace YooAsset
         GameObject Prefab(string location)
         {
             string file = manifest.Files.First(f => f.Assets != null && f.Assets.Contains(location)).Name;
-            string path = File.Exists(CachePath(file)) || buildinRoot == null ? CachePath(file) : Path.Combine(buildinRoot, file);
+            string path = buildinFiles.Contains(file) ? Path.Combine(buildinRoot, file) : CachePath(file);
             JObject bundle;
             try
             {
