@@ -692,7 +692,7 @@ public partial class BattleManager : MonoBehaviour
                         }
                         else
                         {
-                            BattleParam.getItems.Add(iid, new BattleParamGetItem(1, iaoDungeonOne, enemyConfig.level, lvlForRecord));
+                            BattleParam.getItems.Add(iid, new BattleParamGetItem(1, markLeg, enemyConfig.level, lvlForRecord));
                         }
                     }
                 }

@@ -45,7 +45,8 @@ public static class BattleResult
             Exp = BattleParam.exp;
             Gold = BattleParam.gold;
         }
-        DropsText = BuildDropsText();
+        // Server drops stand; an empty one keeps the local drops, as OverrideFromServer says.
+        if (!_fromServer || string.IsNullOrEmpty(DropsText)) DropsText = BuildDropsText();
         Debug.Log("[BattleResult] 本场结束 tag=" + Tag
                   + " 胜=" + isWin + " 存活=" + isAlive
                   + " exp=" + Exp + " gold=" + Gold

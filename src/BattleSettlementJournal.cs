@@ -48,7 +48,7 @@ internal sealed class BattleSettlementJournal
         if (State.pending.GroupBy(x => new { x.op, x.id }).Any(group => group.Count() > 1) ||
             State.pending.Any(item =>
             {
-                var value = JObject.Parse(item.json)[item.op == 60
+                var value = item.json == null ? null : JObject.Parse(item.json)[item.op == 60
                     ? "battleId" : "sessionId"];
                 return value?.Type != JTokenType.String ||
                     (string)value != item.id;

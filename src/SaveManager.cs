@@ -259,6 +259,7 @@ public class SaveManager
         if (HunterArenaPreview.SkipSave) return;
         if (OnlineMode && instance != null && instance.savePlayer != null)
             PositionSync.Apply(instance.savePlayer); // ZHANDOU: 离开时落定位置（DoApplicationQuit 之前）
+        if (instance == null) return;
         int index = instance.saveIndex;
         if (!TryQueueOnlineLocalWrite(index)) SaveToIndex(index);
         if (OnlineMode && instance != null && instance.savePlayer != null) // ZHANDOU: 联网 → 标脏并节流推云（静音下线也补推）
@@ -368,18 +369,23 @@ public class SaveManager
         var physicalWriteStart = Stopwatch.GetTimestamp();
         long writeSequence = ++localWriteSequence;
         var path = GetSaveFile(saveIndex);
+        // Written beside the slot and then swapped in, so a failed write keeps the last good file.
+        var temporary = path + ".tmp";
         try
         {
             BinaryFormatter formatter = new BinaryFormatter();
-            using (FileStream xmlFile = File.Create(path))
+            using (FileStream xmlFile = File.Create(temporary))
             {
                 formatter.Serialize(xmlFile, instance.savePlayer);
             }
+            if (File.Exists(path)) File.Replace(temporary, path, null);
+            else File.Move(temporary, path);
             localCommittedWrites[path] = writeSequence;
             ++LocalPhysicalWrites;
         }
         finally
         {
+            if (File.Exists(temporary)) File.Delete(temporary);
             LocalPhysicalWriteMs += (Stopwatch.GetTimestamp() - physicalWriteStart) *
                 1000.0 / Stopwatch.Frequency;
         }
@@ -483,14 +489,14 @@ public class SaveManager
     internal static void Load(int saveIndex)
     {
         BinaryFormatter formatter = new BinaryFormatter();
-        FileStream xmlFile = File.Open(GetSaveFile(saveIndex), FileMode.Open);
-        instance = new SaveManager(saveIndex);
+        using FileStream xmlFile = File.Open(GetSaveFile(saveIndex), FileMode.Open);
         var loaded = formatter.Deserialize(xmlFile) as SavePlayer;
         if (loaded.renownDic == null)
         {
             loaded.renownDic = new Dictionary<string, int>();
         }
         ActorStrengthRules.NormalizeSave(loaded);
+        instance = new SaveManager(saveIndex);
         instance.savePlayer = loaded;
         ItemInstanceIdNormalizer.Apply(instance.savePlayer);
         xmlFile.Close();
@@ -520,7 +526,7 @@ public class SaveManager
         {
             if (IsSaveFileExist(i))
             {
-                FileStream xmlFile = File.Open(GetSaveFile(i), FileMode.Open);
+                using FileStream xmlFile = File.Open(GetSaveFile(i), FileMode.Open);
                 SavePlayer loaded = formatter.Deserialize(xmlFile) as SavePlayer;
                 string str1 = (i + 1).ToString() + "." + ActorNameLookup.Of("main1");
                 string str2 = "LV:" + loaded.actors[0].level;

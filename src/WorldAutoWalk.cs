@@ -276,6 +276,8 @@ internal sealed class WorldAutoWalk : MonoBehaviour
             PlaceSideButton((RectTransform)battleStop.transform);
             battleStop.onClick.AddListener(Stop);
         }
+        // Hidden when the last managed battle ended; shown again for this one.
+        if (battleStop != null) battleStop.gameObject.SetActive(true);
         // 战斗面板刚打开时按键会被吞掉，间隔一拍再推进。
         if (Time.unscaledTime < nextBattleInput) return;
         BattleTargetPanel target = BattleTargetPanel.GetInstance();

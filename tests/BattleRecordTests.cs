@@ -95,6 +95,11 @@ public class BattleRecordTests
         BattleResult.Fill(true, true);
         Assert.Equal(0, BattleResult.Exp);
         Assert.Equal(40, BattleResult.Gold);
+        BattleResult.MarkStart("boss");
+        BattleResult.OverrideFromServer(5, 4, "shouqiang,1");
+        BattleParam.getItems["huifuyao"] = new BattleParamGetItem(1, false, 1, 0);
+        BattleResult.Fill(true, true);
+        Assert.Equal("shouqiang,1", BattleResult.DropsText);
 
         BattleResult.MarkStart("say \"hi\"");
         BattleResult.Fill(false, false);

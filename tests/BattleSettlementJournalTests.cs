@@ -59,6 +59,8 @@ public class BattleSettlementJournalTests : IDisposable
         var state = new BattleSettlementState { account = 1001, zone = 3 };
         state.pending.Add(new BattleSettlementIntent { op = 60, id = "b1", json = "{\"battleId\":1}" });
         Assert.Throws<InvalidDataException>(() => new BattleSettlementJournal(1001, 3, state, s => { }));
+        state.pending[0] = new BattleSettlementIntent { op = 5, id = "s1" };
+        Assert.Throws<InvalidDataException>(() => new BattleSettlementJournal(1001, 3, state, s => { }));
         Assert.Throws<InvalidDataException>(() => new BattleSettlementJournal(0, 3, null, s => { }));
     }
 

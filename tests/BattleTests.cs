@@ -35,8 +35,10 @@ public class BattleTests : BattleHarness
             BattleTuning.LegendDropRateScale = 0.25f;
             BattleTuning.EnemyBattleMutate = true;
         }
-        // 传说野狗按 (1+1) 倍计经验金钱，传说掉落按它的星级记
-        var legend = BattleParam.getItems.Single(kv => kv.Value.isLegend);
+        // 传说野狗按 (1+1) 倍计经验金钱，传说掉落按它的星级记；它的普通掉落也记为传说
+        Assert.True(BattleParam.getItems["huifuyao"].isLegend);
+        var legend = BattleParam.getItems.Single(kv => kv.Key != "huifuyao");
+        Assert.True(legend.Value.isLegend);
         Assert.Equal(1, legend.Value.legendLevel);
         string json = BattleResult.PeekJson();
         Assert.Contains("\"isWin\":true", json);

@@ -142,6 +142,24 @@ public class HotResTests : IDisposable
     }
 
     [Fact]
+    public void FailedRetryAfterAnUpdateLeavesThePackageToBeInitializedAgain()
+    {
+        WriteCatalog("{\"files\":[]}");
+        RunUpdate();
+        string manifest = Path.Combine(Remote, "HunterGame_1.0.0.json");
+        string cache = Path.Combine(Persistent, "yoo", "HunterGame");
+        File.Move(manifest, manifest + ".away");
+        Directory.Delete(cache, true);
+        File.WriteAllText(cache, "");                  // the cache folder cannot be made: the CDN-only init fails
+        Assert.False(RunUpdate().ok);
+        Assert.False(AssetService.Ready);
+
+        File.Delete(cache);
+        File.Move(manifest + ".away", manifest);
+        Assert.Equal((true, "资源已就绪 v1.0.0"), RunUpdate());
+    }
+
+    [Fact]
     public void AbsentLocationLoadsNullAndIsReportedMissing()
     {
         RunUpdate();

@@ -60,7 +60,18 @@ public class SaveSlotTests : IDisposable
         Assert.Equal(3, ids.Distinct().Count(id => !string.IsNullOrEmpty(id)));
         SaveManager.DeleteSave(2);
         Assert.Null(SaveManager.GetSavePlayer());
+        SaveManager.Save();
         Assert.True(SaveManager.IsAllSaveEmpty());
+
+        SaveManager.New(1);
+        sp = SaveManager.GetSavePlayer();
+        string damaged = Path.Combine(Application.dataPath, "Data.save");
+        File.WriteAllText(damaged, "damaged");
+        Assert.ThrowsAny<Exception>(() => SaveManager.Load(0));
+        Assert.Same(sp, SaveManager.GetSavePlayer());
+        SaveManager.Save();
+        Assert.Equal("damaged", File.ReadAllText(damaged));
+        SaveManager.DeleteSave(0);
 
         SaveManager.New(0);
         WorldBossLocalTest.Active = true;   // its own save folder

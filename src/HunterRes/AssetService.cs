@@ -43,8 +43,9 @@ namespace HunterRes
                 try
                 {
                     // Any exception while building or checking the path counts as having no
-                    // built-in assets.
-                    return File.Exists(Path.Combine(BuiltinPackagePath, "BuildinCatalog.bytes"));
+                    // built-in assets. On Android the folder is inside the APK, where no file check
+                    // reaches: its catalog is tried, and a failed init falls back to CDN only.
+                    return Application.platform == RuntimePlatform.Android || File.Exists(Path.Combine(BuiltinPackagePath, "BuildinCatalog.bytes"));
                 }
                 catch
                 {
@@ -208,7 +209,8 @@ namespace HunterRes
         private static IEnumerator ReleaseResourcePackage()
         {
             // Package must be non-null here. Package is set to null only when both the destroy and
-            // the unregister succeed.
+            // the unregister succeed. The package is no longer ready until an update succeeds.
+            Ready = false;
             var destroy = Package.DestroyAsync();
             while (IsRunning(destroy)) yield return null;
             // 销毁成功才能摘登记 —— 不然同名包仍在 YooAssets 里，紧接着的 CreatePackage 会失败
