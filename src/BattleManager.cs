@@ -259,7 +259,7 @@ public partial class BattleManager : MonoBehaviour
         var pg = battlerParent != null ? battlerParent.transform : null;
         if (pg == null) return false;
         Transform enemyGroup = pg.Find("EnemyGroup");
-        if (enemyGroup == null) { var go0 = new GameObject("EnemyGroup"); go0.transform.SetParent(pg); enemyGroup = go0.transform; }
+        if (enemyGroup == null) { var go = new GameObject("EnemyGroup"); go.transform.SetParent(pg); enemyGroup = go.transform; }
         var prefab = Resources.Load<GameObject>("Prefab/Battler");
         if (prefab == null) return false;
         var cObj = GameObject.Instantiate(prefab, enemyGroup);
