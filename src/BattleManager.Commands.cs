@@ -131,8 +131,8 @@ public partial class BattleManager : MonoBehaviour
         {
             // A missing item config counts as empty-handed and runs playerEmptyAction. If that is
             // null too, ExecActionOrFinish receives null.
-            DataUtil.TryGetItemData(battleCommand.originId, out ItemData itemData0);
-            if (itemData0 == null) // 空手
+            DataUtil.TryGetItemData(battleCommand.originId, out ItemData itemData);
+            if (itemData == null) // 空手
             {
                 ExecActionOrFinish(playerEmptyAction != null ? playerEmptyAction.gameObject : null, battleCommand,
                     () => { StartCoroutine(OnFinishOneCommand()); }, "空手/缺配置 originId=" + battleCommand.originId);
@@ -143,10 +143,10 @@ public partial class BattleManager : MonoBehaviour
             string affixId = battleCommand.itemInstance.affixId;
             if (!string.IsNullOrEmpty(affixId))
                 battleCommand.user.AddBuffWithIntensity(affixId, 1, battleCommand.itemInstance.affixStar);
-            string weaponAffix = itemData0.weaponAffixId;
+            string weaponAffix = itemData.weaponAffixId;
             if (!string.IsNullOrEmpty(weaponAffix))
                 battleCommand.user.AddBuffWithIntensity(weaponAffix, 1, 1);
-            ExecActionOrFinish(itemData0.gameObject, battleCommand, () =>
+            ExecActionOrFinish(itemData.gameObject, battleCommand, () =>
             {
                 if (!string.IsNullOrEmpty(affixId)) battleCommand.user.RemoveBuff(affixId);
                 if (!string.IsNullOrEmpty(weaponAffix)) battleCommand.user.RemoveBuff(weaponAffix);
