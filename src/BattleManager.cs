@@ -627,20 +627,20 @@ public partial class BattleManager : MonoBehaviour
     /// 掉落物结算：
     /// - enemyConfig.getItemList 为 null 时跳过。
     /// </summary>
-    internal void HandleEnemyDrop(int legendLevel, EnemyConfig enemyConfig, string getItemId2 = null, int legendLvel = 0)
+    internal void HandleEnemyDrop(int legendLevel, EnemyConfig enemyConfig, string legendItemId = null, int legendLvel = 0)
     {
         if (BattleRules.NoDrop) return;
         // Noted before the single-drop return below, so every defeat is reported even when nothing
         // drops.
         if (enemyConfig != null) ServerBattleDropClient.NoteEnemyDefeated(enemyConfig.id, legendLevel, enemyConfig.hpMax);
         // v2-24：地下城类掉落 = 非 Boss 战只落一把（金币/经验照记）。
-        bool iaoDungeonOne = BattleTuning.DungeonLootStarMax > 0 || BattleParam.locId == "琉球村";
-        bool dungeonSingleDrop = iaoDungeonOne && !BattleParam.isBoss;
+        bool dungeonLoot = BattleTuning.DungeonLootStarMax > 0 || BattleParam.locId == "琉球村";
+        bool dungeonSingleDrop = dungeonLoot && !BattleParam.isBoss;
         // Once any item is recorded in a single-drop battle, later defeats add nothing.
         if (dungeonSingleDrop && BattleParam.getItems != null && BattleParam.getItems.Count >= 1) return;
         // 地下城类装备的星级上限：DungeonLootStarMax（默认 3，钳在 1～10），怪物每 20 级减 1，最低 0。
         int dungeonEquipCap = 0;
-        if (iaoDungeonOne)
+        if (dungeonLoot)
         {
             // Unset tuning gives 3; an enemy of level 45 is band 2, so the cap is 1; from level 60
             // the cap is 0.
@@ -650,17 +650,16 @@ public partial class BattleManager : MonoBehaviour
         }
         // The legend roll applies only outside dungeon-style battles, for legendLevel > 0, and for
         // enemies YierEquipmentDrops does not claim. The scale is the chance: 0.25 gives 25%.
-        if (legendLevel > 0 && !iaoDungeonOne && !YierEquipmentDrops.AppliesTo(enemyConfig) && BattleTuning.LegendDropRateScale > 0f && UnityEngine.Random.Range(0f, 1f) < BattleTuning.LegendDropRateScale)
+        if (legendLevel > 0 && !dungeonLoot && !YierEquipmentDrops.AppliesTo(enemyConfig) && BattleTuning.LegendDropRateScale > 0f && UnityEngine.Random.Range(0f, 1f) < BattleTuning.LegendDropRateScale)
         {
-            // v2-24：BattleTuning.LegendDropItemId 有值 ⇒ 只落那一号装备；否则用 getItemId2，再否则按等级随机。
-            string lgId = !string.IsNullOrEmpty(BattleTuning.LegendDropItemId) ? BattleTuning.LegendDropItemId : (!string.IsNullOrEmpty(getItemId2) ? getItemId2 : DataUtil.GetRandomLegendItemId(enemyConfig.level, legendLvel));
+            // v2-24：BattleTuning.LegendDropItemId 有值 ⇒ 只落那一号装备；否则用 legendItemId，再否则按等级随机。
+            string lgId = !string.IsNullOrEmpty(BattleTuning.LegendDropItemId) ? BattleTuning.LegendDropItemId : (!string.IsNullOrEmpty(legendItemId) ? legendItemId : DataUtil.GetRandomLegendItemId(enemyConfig.level, legendLvel));
             // The following if is nested under this one, so an empty or blocked id adds nothing.
             if (!string.IsNullOrEmpty(lgId) && !YierEquipmentDrops.IsExclusiveItem(lgId) && !ServerBattleDropClient.BlockLocalEquipment(lgId)) // v2-24：装备全权交服务端，本机不再代碰
             if (BattleParam.getItems.ContainsKey(lgId))
             {
                 BattleParam.getItems[lgId].num++;
-                bool tmpIsL = BattleParam.getItems[lgId].isLegend;
-                BattleParam.getItems[lgId].isLegend = tmpIsL || legendLevel > 0;
+                BattleParam.getItems[lgId].isLegend = BattleParam.getItems[lgId].isLegend || legendLevel > 0;
             }
             else
             {
@@ -680,15 +679,14 @@ public partial class BattleManager : MonoBehaviour
                     string iid = eg.id;
                     if (!YierEquipmentDrops.IsExclusiveItem(iid) && !ServerBattleDropClient.BlockLocalEquipment(iid)) // v2-24：装备全权交服务端，本机 getItemList 不再代掷
                     {
-                        bool markLeg = iaoDungeonOne || legendLevel > 0;
+                        bool markLeg = dungeonLoot || legendLevel > 0;
                         // 地下城：记录用的 legendLvel = dungeonEquipCap。
-                        int lvlForRecord = iaoDungeonOne ? dungeonEquipCap : legendLvel;
+                        int lvlForRecord = dungeonLoot ? dungeonEquipCap : legendLvel;
                         if (BattleParam.getItems.ContainsKey(iid))
                         {
                             BattleParam.getItems[iid].num++;
-                            bool tmpIsL2 = BattleParam.getItems[iid].isLegend;
                             // An existing entry can gain the legend mark but never lose it.
-                            BattleParam.getItems[iid].isLegend = tmpIsL2 | markLeg;
+                            BattleParam.getItems[iid].isLegend = BattleParam.getItems[iid].isLegend | markLeg;
                         }
                         else
                         {
@@ -700,6 +698,6 @@ public partial class BattleManager : MonoBehaviour
 
         // 专属装备掉落：只落一把的地下城里，已经有掉落就不再加
         if (!dungeonSingleDrop || BattleParam.getItems.Count == 0)
-            YierEquipmentDrops.AddDrop(enemyConfig, iaoDungeonOne, dungeonEquipCap);
+            YierEquipmentDrops.AddDrop(enemyConfig, dungeonLoot, dungeonEquipCap);
     }
 }
