@@ -494,10 +494,10 @@ public partial class BattleManager : MonoBehaviour
                 // Float kind: tank targets get 1 or 0 from the second value TakeDamage returns.
                 // Players, and actor-rule targets in a local arena, get 2; every other target gets
                 // 3.
-                var dKind = damageInput.defer.tankStat != null ? (hpLeft.Item2 > 0 ? 1 : 0)
-                          : damageInput.defer.battlerTeam == BattlerTeam.Player ? 2
-                          : (BattleRules.LocalArena && damageInput.defer.UsesActorBattleRules) ? 2 // 混队：角色身份打靶，载具前方敌人仍是 PvE 目标
-                          : 3;
+                var dKind = damageInput.defer.tankStat != null ? (hpLeft.Item2 > 0 ? BattleFloatEvent.Kind.TankPart : BattleFloatEvent.Kind.TankArmor)
+                          : damageInput.defer.battlerTeam == BattlerTeam.Player ? BattleFloatEvent.Kind.ActorHp
+                          : (BattleRules.LocalArena && damageInput.defer.UsesActorBattleRules) ? BattleFloatEvent.Kind.ActorHp // 混队：角色身份打靶，载具前方敌人仍是 PvE 目标
+                          : BattleFloatEvent.Kind.Enemy;
                 BattleFloatEvent.Commit(damageInput, dKind);
                 if (damageInput.defer.battlerTeam == BattlerTeam.Player)
                 {
