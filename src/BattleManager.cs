@@ -20,7 +20,7 @@ public partial class BattleManager : MonoBehaviour
     }
 
     /// <summary>受邀方在自己那局既不是大层也不是 8×8 区域：不定案只数，就在本机用敌群**全部**单位搭本战；
-    /// 到达只数到了才裁掉多余的（服务端按最终名单发射数量）。每只开演次序之间有时长（v2-108-3 的播期）。</summary>
+    /// 到达只数到了才裁掉多余的（服务端按最终名单发射数量）。每只开演次序之间有时长。</summary>
     internal static void ForceAllEnemiesForNextBattle()
     {
         _pickDecidedGroup = null;
@@ -466,7 +466,7 @@ public partial class BattleManager : MonoBehaviour
         var msgIndex = needRefresh ? 0 : 1;
 
         // 源泉类词条的吸血在飘字文案中显示（治疗发生在伤害之前，发事件须先于伤害飘）。
-        // 经世界/残影吸收路径的伤害 healTargetPending==0，不吸血（决策 ⑦）。
+        // 经世界/残影吸收路径的伤害 healTargetPending==0，不吸血。
         if (damageInput.healTargetPending > 0)
         {
             // The heal path ends the call, so no damage is applied for this input.
@@ -633,7 +633,7 @@ public partial class BattleManager : MonoBehaviour
         // Noted before the single-drop return below, so every defeat is reported even when nothing
         // drops.
         if (enemyConfig != null) ServerBattleDropClient.NoteEnemyDefeated(enemyConfig.id, legendLevel, enemyConfig.hpMax);
-        // v2-24：地下城类掉落 = 非 Boss 战只落一把（金币/经验照记）。
+        // 地下城类掉落 = 非 Boss 战只落一把（金币/经验照记）。
         bool dungeonLoot = BattleTuning.DungeonLootStarMax > 0 || BattleParam.locId == "琉球村";
         bool dungeonSingleDrop = dungeonLoot && !BattleParam.isBoss;
         // Once any item is recorded in a single-drop battle, later defeats add nothing.
@@ -652,10 +652,10 @@ public partial class BattleManager : MonoBehaviour
         // enemies YierEquipmentDrops does not claim. The scale is the chance: 0.25 gives 25%.
         if (legendLevel > 0 && !dungeonLoot && !YierEquipmentDrops.AppliesTo(enemyConfig) && BattleTuning.LegendDropRateScale > 0f && UnityEngine.Random.Range(0f, 1f) < BattleTuning.LegendDropRateScale)
         {
-            // v2-24：BattleTuning.LegendDropItemId 有值 ⇒ 只落那一号装备；否则用 legendItemId，再否则按等级随机。
+            // BattleTuning.LegendDropItemId 有值 ⇒ 只落那一号装备；否则用 legendItemId，再否则按等级随机。
             string lgId = !string.IsNullOrEmpty(BattleTuning.LegendDropItemId) ? BattleTuning.LegendDropItemId : (!string.IsNullOrEmpty(legendItemId) ? legendItemId : DataUtil.GetRandomLegendItemId(enemyConfig.level, legendLvel));
             // The following if is nested under this one, so an empty or blocked id adds nothing.
-            if (!string.IsNullOrEmpty(lgId) && !YierEquipmentDrops.IsExclusiveItem(lgId) && !ServerBattleDropClient.BlockLocalEquipment(lgId)) // v2-24：装备全权交服务端，本机不再代碰
+            if (!string.IsNullOrEmpty(lgId) && !YierEquipmentDrops.IsExclusiveItem(lgId) && !ServerBattleDropClient.BlockLocalEquipment(lgId)) // 装备全权交服务端，本机不再代碰
             if (BattleParam.getItems.ContainsKey(lgId))
             {
                 BattleParam.getItems[lgId].num++;
@@ -670,14 +670,14 @@ public partial class BattleManager : MonoBehaviour
         if (enemyConfig.getItemList != null)
             foreach (var eg in enemyConfig.getItemList)
             {
-                if (dungeonSingleDrop && BattleParam.getItems.Count >= 1) break;           // v2-24：同场不再掉
+                if (dungeonSingleDrop && BattleParam.getItems.Count >= 1) break;           // 同场不再掉
                 // The product is capped at 1, where the drop always happens.
                 float finalRate = eg.rate * SaveManager.GetSavePlayer().GetDropRateFix() * BattleTuning.EnemyDropRateScale;
                 if (finalRate > 1.0f) finalRate = 1.0f;
                 if (UnityEngine.Random.Range(0f, 1f) < finalRate)
                 {
                     string iid = eg.id;
-                    if (!YierEquipmentDrops.IsExclusiveItem(iid) && !ServerBattleDropClient.BlockLocalEquipment(iid)) // v2-24：装备全权交服务端，本机 getItemList 不再代掷
+                    if (!YierEquipmentDrops.IsExclusiveItem(iid) && !ServerBattleDropClient.BlockLocalEquipment(iid)) // 装备全权交服务端，本机 getItemList 不再代掷
                     {
                         bool markLeg = dungeonLoot || legendLevel > 0;
                         // 地下城：记录用的 legendLvel = dungeonEquipCap。
