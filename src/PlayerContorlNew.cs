@@ -46,11 +46,11 @@ public class PlayerContorlNew : MonoBehaviour
     /// destroyed object as null.
     /// </summary>
     private MyJoystickController Joy() {
-        if (_joy == null || _joy.gameObject == (UnityEngine.Object)null) {
+        if (_joy == null || _joy.gameObject == null) {
             var im = InputManager.GetInstance();
             _joy = im != null ? im.myJoystickController : null;
             // 找回来的也可能是个壳（活对象被销毁后，旧引用才真正失效）
-            if (_joy != null && (UnityEngine.Object)_joy.gameObject == (UnityEngine.Object)null) _joy = null;
+            if (_joy != null && _joy.gameObject == null) _joy = null;
         }
         return _joy;
     }
@@ -61,9 +61,9 @@ public class PlayerContorlNew : MonoBehaviour
     /// joystick root. The warning is logged once per instance, since _joyWarned is never cleared.
     /// </summary>
     private ButtonExtension LiveButton(ButtonExtension cached, string path, string label) {
-        if (cached != null && cached.gameObject != (UnityEngine.Object)null) return cached;
+        if (cached != null && cached.gameObject != null) return cached;
         var m = Joy();
-        if (m == null || m.transform == (UnityEngine.Object)null) return null;
+        if (m == null || m.transform == null) return null;
         try {
             var t = m.transform;
             foreach (var part in path.Split('/')) { if (t == null) return null; t = t.Find(part); }
