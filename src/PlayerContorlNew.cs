@@ -457,7 +457,7 @@ public class PlayerContorlNew : MonoBehaviour
         Vector3 step = delta / steps;
         for (int i = 1; i <= steps; i++) {
             Vector3 depth = transform.position + step * i;
-            if (!IsAuthoredFloor(depth) || !TransformUtil.CanMove(depth, step, new int[] { 3, 5 })) {
+            if (!IsAuthoredFloor(depth) || !TransformUtil.CanMove(depth, step, WalkIgnoredLayers)) {
                 return;
             }
         }
@@ -556,7 +556,7 @@ public class PlayerContorlNew : MonoBehaviour
                 );
                 // A crate moves one cell only if the cell beyond it is free. The player then steps
                 // into the crate's old cell.
-                if (ignoreCollider || TransformUtil.CanMove(push.transform.position + direction, direction, new int[] { 3, 5 })) {
+                if (ignoreCollider || TransformUtil.CanMove(push.transform.position + direction, direction, WalkIgnoredLayers)) {
                     targetPosition = walkTarget;
                     GameManager.GetInstance().OnPlayerMove(transform.position);
                     GameManager.GetInstance().OnObjMove(push, pushMoveTo);
@@ -753,7 +753,7 @@ public class PlayerContorlNew : MonoBehaviour
 
         // 落点是可走地面且未被挡住时，直接把玩家放到格子中心
         Vector3 candidate = new Vector3(snappedX, snappedY, transform.position.z);
-        if (IsAuthoredFloor(candidate) && TransformUtil.CanMove(candidate, Vector2.zero, new int[] { 3, 5 })) {
+        if (IsAuthoredFloor(candidate) && TransformUtil.CanMove(candidate, Vector2.zero, WalkIgnoredLayers)) {
             transform.position = candidate;
             targetPosition = candidate;
             isMovingFlag = false;
