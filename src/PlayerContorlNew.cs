@@ -442,8 +442,7 @@ public class PlayerContorlNew : MonoBehaviour
     /// through must be floor and unblocked.
     /// </summary>
     internal void MoveToPos(Vector3 pos) {
-        Vector3 target = pos;
-        Vector3 delta = target - transform.position;
+        Vector3 delta = pos - transform.position;
         float distance = Mathf.Abs(delta.x) + Mathf.Abs(delta.y);
         if (Mathf.Abs(delta.x) > 0.02f && Mathf.Abs(delta.y) > 0.02f) {
             return;
@@ -456,13 +455,13 @@ public class PlayerContorlNew : MonoBehaviour
 
         Vector3 step = delta / steps;
         for (int i = 1; i <= steps; i++) {
-            Vector3 depth = transform.position + step * i;
-            if (!IsAuthoredFloor(depth) || !TransformUtil.CanMove(depth, step, WalkIgnoredLayers)) {
+            Vector3 cell = transform.position + step * i;
+            if (!IsAuthoredFloor(cell) || !TransformUtil.CanMove(cell, step, WalkIgnoredLayers)) {
                 return;
             }
         }
 
-        targetPosition = target;
+        targetPosition = pos;
         GameManager.GetInstance().OnPlayerMove(transform.position);
     }
 
@@ -767,8 +766,7 @@ public class PlayerContorlNew : MonoBehaviour
     /// </summary>
     internal static float SnapCellCenter(float v) {
         float floor = Mathf.Floor(v);
-        float center = floor + 0.5f;
-        return center;
+        return floor + 0.5f;
     }
 
     internal void InitOnNewGameSceneLoad(GameObject sceneobj) {
