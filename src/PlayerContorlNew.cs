@@ -297,14 +297,14 @@ public class PlayerContorlNew : MonoBehaviour
         #region 是否有携带传真
         // Searches every actor's tank, then the towed tank, for item tt_0001.
         bool hasChaunZhen = false;
-        foreach (ActorStat item in SaveManager.GetSavePlayer().actors) {
+        foreach (ActorStat actor in SaveManager.GetSavePlayer().actors) {
             if (hasChaunZhen) {
                 break;
             }
-            if (string.IsNullOrEmpty(item.tankId)) {
+            if (string.IsNullOrEmpty(actor.tankId)) {
                 continue;
             }
-            TankStat tankStat = SaveManager.GetSavePlayer().GetTankStatById(item.tankId);
+            TankStat tankStat = SaveManager.GetSavePlayer().GetTankStatById(actor.tankId);
             foreach (ItemInstance itemInstance in tankStat.items) {
                 if (itemInstance.id.Equals("tt_0001")) {
                     hasChaunZhen = true;
@@ -375,8 +375,7 @@ public class PlayerContorlNew : MonoBehaviour
             else if (stepObj.layer == 17) {
                 // Foot events on layer 17 are ignored while paused.
                 if (!GameManager.GetInstance().isPause) {
-                    I_Event item = stepObj.GetComponent<I_Event>();
-                    item.ExcuteEvent(() => { });
+                    stepObj.GetComponent<I_Event>().ExcuteEvent(() => { });
                 }
             }
         }
@@ -388,18 +387,17 @@ public class PlayerContorlNew : MonoBehaviour
                     faceObj.GetComponent<NpcControl>().OnStartTalk();
                 }
                 else if (faceObj.layer == 12) {
-                    I_Event item = faceObj.GetComponent<I_Event>();
-                    item.ExcuteEvent(() => { });
+                    faceObj.GetComponent<I_Event>().ExcuteEvent(() => { });
                 }
                 else if (faceObj.layer == 20) {
                     //柜台
-                    GameObject stepObj2 = TransformUtil.GetKeyAFaceObj(
+                    GameObject beyondCounterObj = TransformUtil.GetKeyAFaceObj(
                         transform.position + faceVec + faceVec
                     );
                     // Across a counter, the NPC two cells ahead is the one addressed.
-                    if (stepObj2 != null) {
-                        if (stepObj2.layer == 7) {
-                            stepObj2.GetComponent<NpcControl>().OnStartTalk();
+                    if (beyondCounterObj != null) {
+                        if (beyondCounterObj.layer == 7) {
+                            beyondCounterObj.GetComponent<NpcControl>().OnStartTalk();
                         }
                     }
                 }
