@@ -242,23 +242,23 @@ public class ConveyerAnim : MonoBehaviour
     /// </summary>
     string GetMoveDire()
 	{
-        string str=null;
+        string moveDire=null;
 
         if (conveyerControl.curValue > 0)
 		{
             if(conveyerType2==ConveyerType.LeftRight)
 			{
                 if (dire > 0)
-                    str = "Right";
+                    moveDire = "Right";
                 else
-                    str = "Left";
+                    moveDire = "Left";
             }
             else if(conveyerType2==ConveyerType.UpDown)
 			{
                 if (dire > 0)
-                    str = "Up";
+                    moveDire = "Up";
                 else
-                    str = "Down";
+                    moveDire = "Down";
             }
         }
         else if(conveyerControl.curValue < 0)
@@ -266,19 +266,19 @@ public class ConveyerAnim : MonoBehaviour
             if (conveyerType2 == ConveyerType.LeftRight)
             {
                 if (dire > 0)
-                    str = "Left";
+                    moveDire = "Left";
                 else
-                    str = "Right";
+                    moveDire = "Right";
             }
             else if (conveyerType2 == ConveyerType.UpDown)
             {
                 if (dire > 0)
-                    str = "Down";
+                    moveDire = "Down";
                 else
-                    str = "Up";
+                    moveDire = "Up";
             }
         }
 
-        return str;
+        return moveDire;
 	}
 }
