@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J14: the local arena, started through the preview's own start (the arena menu is absent).
+// The local arena, started through the preview's own start (the arena menu is absent).
 public class ArenaTests : IDisposable
 {
     // 对手坐在大炮没弹药的战车里：乘车不能用手上的武器，也就没有能用的进攻

@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// J6 on the example's map (enemy area: the column x = -7.5, y -3.5..3.5), pressed through the example's host.
+// On the example's map (enemy area: the column x = -7.5, y -3.5..3.5), pressed through the example's host.
 public class AutoWalkTests
 {
     static GameManager Game() { return GameManager.GetInstance(); }
@@ -29,7 +29,7 @@ public class AutoWalkTests
     }
 
     [Fact]
-    public void J6_ButtonOnlyInTheEnemyArea_DialogStepsAndBounds_BCloses()
+    public void ButtonOnlyInTheEnemyArea_DialogStepsAndBounds_BCloses()
     {
         EngineLoop.Reset();
         Host.StartNewGame();
@@ -77,7 +77,7 @@ public class AutoWalkTests
     [InlineData(1.5f, "Left")]    // the west wall: right turn (Up)
     [InlineData(3.5f, "Left")]    // west and north walls: left turn (Down)
     [InlineData(3.5f, "Up")]      // north wall, east out of the area, west wall: back
-    public void J6_ShuttleGoesStraightRightLeftThenBack_BetweenTheTwoTiles(float y, string facing)
+    public void ShuttleGoesStraightRightLeftThenBack_BetweenTheTwoTiles(float y, string facing)
     {
         EngineLoop.Reset();
         Host.StartNewGame();
@@ -90,7 +90,7 @@ public class AutoWalkTests
     }
 
     [Fact]
-    public void J6_StopsOnArrow_AreaChange_TimeOut_LostConnection_Pause()
+    public void StopsOnArrow_AreaChange_TimeOut_LostConnection_Pause()
     {
         EngineLoop.Reset();
         Host.StartNewGame();
@@ -131,7 +131,7 @@ public class AutoWalkTests
     }
 
     [Fact]
-    public void J6_FightsEncountersWithAStopButton_WalksOnAfterAWin_StopsOnADefeat()
+    public void FightsEncountersWithAStopButton_WalksOnAfterAWin_StopsOnADefeat()
     {
         EngineLoop.Reset();
         Host.StartNewGame();

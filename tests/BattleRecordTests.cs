@@ -6,7 +6,7 @@ using Xunit;
 // The game keeps battle state in statics and one engine loop: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// J11: the battle's records (event log, result, rules).
+// The battle's records (event log, result, rules).
 public class BattleRecordTests
 {
     static Battler Unit(BattlerTeam team, int index)

@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// J16: the settlement journal on a temporary folder.
+// The settlement journal on a temporary folder.
 public class BattleSettlementJournalTests : IDisposable
 {
     readonly string root = Path.Combine(Path.GetTempPath(), "journal-" + Guid.NewGuid().ToString("N"));

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J10: the battle from its scene to the result, driven through the joystick like a player.
+// The battle from its scene to the result, driven through the joystick like a player.
 public class BattleTests : BattleHarness
 {
     public BattleTests()

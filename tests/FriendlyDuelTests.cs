@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-// J13: a friendly duel is rolled back when it settles.
+// A friendly duel is rolled back when it settles.
 public class FriendlyDuelTests : BattleHarness
 {
     [Fact]

@@ -7,7 +7,7 @@ using UnityEngine;
 using YooAsset;
 using Xunit;
 
-// J19: the resource update from a local remote root and the loads after it, driven by the frame loop.
+// The resource update from a local remote root and the loads after it, driven by the frame loop.
 public class HotResTests : IDisposable
 {
     class Host : MonoBehaviour

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J12: the battle's events for the hotfix layer.
+// The battle's events for the hotfix layer.
 public class HotfixEventsTests : BattleHarness
 {
     [Fact]
@@ -50,7 +50,7 @@ public class HotfixEventsTests : BattleHarness
     }
 }
 
-// J20: a skill's description from its per-level numbers.
+// A skill's description from its per-level numbers.
 public class SkillDescriptionTests
 {
     [Fact]

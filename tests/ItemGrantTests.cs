@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J18: grants offline (the online ones: SettlementTests); no settlement markers are written.
+// Grants offline (the online ones: SettlementTests); no settlement markers are written.
 public class ItemGrantTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J1-J5 on the example's map, pressed through the example's host as a player would.
+// On the example's map, pressed through the example's host as a player would.
 public class MapTests
 {
     static GameManager Game() { return GameManager.GetInstance(); }
@@ -34,7 +34,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J1_PartyWalksIsBlockedAndPushesTheCrateUntilItJams()
+    public void PartyWalksIsBlockedAndPushesTheCrateUntilItJams()
     {
         EngineLoop.Reset();
         ExampleScene.Register();
@@ -65,7 +65,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J1_ATankNeedsAWorkingEngine_AtATownTankWallAllGetOff_AOnTheParkedTankReboards()
+    public void ATankNeedsAWorkingEngine_AtATownTankWallAllGetOff_AOnTheParkedTankReboards()
     {
         NewGame();
         SavePlayer save = SaveManager.GetSavePlayer();
@@ -101,7 +101,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J2_StepTriggers_EventHidesAGroup_TeleportLands_SprayDoublesTheEncounterWeight()
+    public void StepTriggers_EventHidesAGroup_TeleportLands_SprayDoublesTheEncounterWeight()
     {
         NewGame();
         SavePlayer save = SaveManager.GetSavePlayer();
@@ -147,7 +147,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J3_ATalksToTheNpc_LOpensTheMenu_RNeedsATankWithAFax()
+    public void ATalksToTheNpc_LOpensTheMenu_RNeedsATankWithAFax()
     {
         NewGame();
         Host.Run("right 1");
@@ -184,7 +184,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J4_BeltCarriesThePlayerAndItsSwitchTurnsIt()
+    public void BeltCarriesThePlayerAndItsSwitchTurnsIt()
     {
         NewGame();
         PlaceAt(-2.5f, 0.5f);
@@ -207,7 +207,7 @@ public class MapTests
     }
 
     [Fact]
-    public void J5_EachEntryOnTheSwitchTogglesTheDoor()
+    public void EachEntryOnTheSwitchTogglesTheDoor()
     {
         NewGame();
         PlaceAt(0.5f, 1.5f);

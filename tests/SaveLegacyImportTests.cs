@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// J9: the game's start imports the old product's profile from the folder beside persistentDataPath, once.
+// The game's start imports the old product's profile from the folder beside persistentDataPath, once.
 public class SaveLegacyImportTests : IDisposable
 {
     readonly string root = Path.Combine(Path.GetTempPath(), "legacy-" + Guid.NewGuid().ToString("N"));

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// J8: the online save (background write, checkpoint, mail-receipt batch) and its cloud push to the server stand-in.
+// The online save (background write, checkpoint, mail-receipt batch) and its cloud push to the server stand-in.
 public class SaveOnlineTests : IDisposable
 {
     // Unity's main-thread context: what the save posts back runs when the test pumps it.

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-// J7 save slots, the load normalizers, J21 actor names, and the save model against the write snapshot.
+// Save slots, the load normalizers, actor names, and the save model against the write snapshot.
 public class SaveSlotTests : IDisposable
 {
     readonly string root = Path.Combine(Path.GetTempPath(), "slots-" + Guid.NewGuid().ToString("N"));

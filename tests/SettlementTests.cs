@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J17: online drop settlement with the server stand-in, its journal and the recovery on the game scene.
+// Online drop settlement with the server stand-in, its journal and the recovery on the game scene.
 public class SettlementTests : IDisposable
 {
     static long lastAccount = 8100;   // the recovery keeps its journal per account and zone: one account a test

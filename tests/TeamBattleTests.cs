@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J15: the game (account 1001) in a team through the server stand-in's relay; the test plays the mate's
+// The game (account 1001) in a team through the server stand-in's relay; the test plays the mate's
 // client (account 2001) with a raw NetClient speaking the relay protocol.
 public class TeamBattleTests : BattleHarness
 {
