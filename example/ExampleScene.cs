@@ -1,5 +1,5 @@
-// The host's part: the game scene's objects, built in code as the engine's scene file would hold them,
-// and a placeholder Battle scene (the battle itself comes with the battle issue).
+// The host's part: the game scene's objects, built in code as the engine's scene file would hold them;
+// the Battle scene's objects are built by BattleScene.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
