@@ -32,7 +32,7 @@ namespace GameServer
 
         static readonly Encoding Utf8 = new UTF8Encoding(false);
 
-        /// <summary>Request handlers by op: (session, data) -> (code, data). Later features register theirs here.</summary>
+        /// <summary>Request handlers by op: (session, data) -> (code, data).</summary>
         public readonly ConcurrentDictionary<int, Func<Session, string, (int code, string data)>> Handlers =
             new ConcurrentDictionary<int, Func<Session, string, (int code, string data)>>();
 
