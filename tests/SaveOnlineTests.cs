@@ -26,7 +26,7 @@ public class SaveOnlineTests : IDisposable
     readonly SynchronizationContext before = SynchronizationContext.Current;
     readonly MainThread main = new MainThread();
     const long account = 7001;
-    string File0 => Path.Combine(root, "DataOnline_" + account + ".save");
+    string SaveFile => Path.Combine(root, "DataOnline_" + account + ".save");
     SavePlayer Current => SaveManager.GetSavePlayer();
 
     public SaveOnlineTests()
@@ -79,16 +79,16 @@ public class SaveOnlineTests : IDisposable
             }
             Assert.True(Wait(() => Pending() == null));
             Assert.InRange(SaveManager.LocalPhysicalWrites - writes, 2, 3);   // the first state, then only the latest one (3 if the first finished inline)
-            var read = SaveManager.ReadOnlineSaveFile(File0);
+            var read = SaveManager.ReadOnlineSaveFile(SaveFile);
             Assert.Equal((3, "town", 3f, -2f), (read.gamePastMinutes, read.locId, read.posX, read.posY));
 
             Current.gamePastMinutes = 5;
             SaveManager.Save();
             Current.gamePastMinutes = 6;
             SaveManager.SaveLocalCheckpoint();
-            Assert.Equal(6, SaveManager.ReadOnlineSaveFile(File0).gamePastMinutes);
+            Assert.Equal(6, SaveManager.ReadOnlineSaveFile(SaveFile).gamePastMinutes);
             Assert.True(Wait(() => Pending() == null));   // the older background write is dropped
-            Assert.Equal(6, SaveManager.ReadOnlineSaveFile(File0).gamePastMinutes);
+            Assert.Equal(6, SaveManager.ReadOnlineSaveFile(SaveFile).gamePastMinutes);
 
             // The hotfix layer's part: a mail receipt whose grant saves inside the batch.
             CloudSaveManager.BeginMailReceipt("R1");
@@ -102,7 +102,7 @@ public class SaveOnlineTests : IDisposable
             Assert.True(Wait(() => done));
             var committed = CloudSaveManager.Committed;
             Assert.Equal(("R1", 0L), (committed.receipt, CloudSaveManager.MailReceiptOperationStamp));
-            Assert.Equal(Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(File0))), committed.hash);
+            Assert.Equal(Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(SaveFile))), committed.hash);
 
             JObject pushed = null;
             Assert.True(Wait(() => CloudSaveManager.Committed == null && CloudSaveHandler.Latest(account, 2) != null &&
