@@ -58,7 +58,7 @@ internal sealed class ArenaDamageFloat : MonoBehaviour
             next = (next + 1) % Capacity;
         }
 
-        bool missed = kind == 4;
+        bool missed = kind == BattleFloatEvent.Kind.Miss;
         number.Active = true;
         number.Age = 0f;
         number.Target = target;
@@ -139,13 +139,13 @@ internal sealed class ArenaDamageFloat : MonoBehaviour
             return new Color(1f, 0.88f, 0.28f);
         switch (kind)
         {
-            case 0:
+            case BattleFloatEvent.Kind.TankArmor:
                 return new Color(0.72f, 0.94f, 1f);
-            case 1:
+            case BattleFloatEvent.Kind.TankPart:
                 return new Color(1f, 0.68f, 0.22f);
-            case 2:
+            case BattleFloatEvent.Kind.ActorHp:
                 return new Color(1f, 0.42f, 0.42f);
-            case 4:
+            case BattleFloatEvent.Kind.Miss:
                 return new Color(0.78f, 0.93f, 1f);
             default:
                 return Color.white;
