@@ -68,7 +68,7 @@ public static class BattleFloatEvent
         if (hit.defer.tankStat != null)
             kind = hit.damage > hit.defer.tankStat.sp ? Kind.TankPart : Kind.TankArmor;
         else
-            kind = ((int)hit.defer.battlerTeam == 0 || (BattleRules.LocalArena && hit.defer.UsesActorBattleRules))
+            kind = (hit.defer.battlerTeam == BattlerTeam.Player || (BattleRules.LocalArena && hit.defer.UsesActorBattleRules))
                 ? Kind.ActorHp : Kind.Enemy;
         Emit(hit.defer, hit.damage, kind, hit.isBaoji, hit.isSuperCritical);
     }

@@ -1,4 +1,4 @@
-/// <summary>阵营。Player 必须是 0（BattleFloatEvent 按 (int)battlerTeam == 0 判我方）。</summary>
+/// <summary>阵营。</summary>
 public enum BattlerTeam
 {
     Player = 0,
