@@ -76,7 +76,7 @@ internal sealed class ArenaShenbaoHistory
     {
         // Counts only a unit whose id starts with 'p' using the item on itself.
         return entry.kind == BattleEventKind.Act
-            && entry.actionKind == 4
+            && entry.actionKind == (int)BattleCommanType.HumanItem
             && entry.actionId == "shenbao"
             && !string.IsNullOrEmpty(entry.fromUnit)
             && entry.fromUnit[0] == 'p'

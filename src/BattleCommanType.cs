@@ -1,4 +1,4 @@
-/// <summary>指令类型（sic）。HumanItem 必须是 4：BattleEventLog 记 (int)originType，ArenaShenbaoHistory 按 4 认神暴。</summary>
+/// <summary>指令类型（sic）。HumanItem 必须是 4：BattleEventLog 记 (int)originType。</summary>
 internal enum BattleCommanType
 {
     HumanWeapon,
