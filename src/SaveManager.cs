@@ -528,16 +528,16 @@ public class SaveManager
             {
                 using FileStream xmlFile = File.Open(GetSaveFile(i), FileMode.Open);
                 SavePlayer loaded = formatter.Deserialize(xmlFile) as SavePlayer;
-                string str1 = (i + 1).ToString() + "." + ActorNameLookup.Of("main1");
-                string str2 = "LV:" + loaded.actors[0].level;
-                strList.Add((str1, str2));
+                string slotName = (i + 1).ToString() + "." + ActorNameLookup.Of("main1");
+                string levelText = "LV:" + loaded.actors[0].level;
+                strList.Add((slotName, levelText));
                 xmlFile.Close();
             }
             else
             {
-                string str1 = (i + 1).ToString() + ".";
-                string str2 = "LV:";
-                strList.Add((str1, str2));
+                string slotName = (i + 1).ToString() + ".";
+                string levelText = "LV:";
+                strList.Add((slotName, levelText));
             }
         }
         return strList;
