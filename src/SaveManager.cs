@@ -374,9 +374,9 @@ public class SaveManager
         try
         {
             BinaryFormatter formatter = new BinaryFormatter();
-            using (FileStream xmlFile = File.Create(temporary))
+            using (FileStream file = File.Create(temporary))
             {
-                formatter.Serialize(xmlFile, instance.savePlayer);
+                formatter.Serialize(file, instance.savePlayer);
             }
             if (File.Exists(path)) File.Replace(temporary, path, null);
             else File.Move(temporary, path);
@@ -489,8 +489,8 @@ public class SaveManager
     internal static void Load(int saveIndex)
     {
         BinaryFormatter formatter = new BinaryFormatter();
-        using FileStream xmlFile = File.Open(GetSaveFile(saveIndex), FileMode.Open);
-        var loaded = formatter.Deserialize(xmlFile) as SavePlayer;
+        using FileStream file = File.Open(GetSaveFile(saveIndex), FileMode.Open);
+        var loaded = formatter.Deserialize(file) as SavePlayer;
         if (loaded.renownDic == null)
         {
             loaded.renownDic = new Dictionary<string, int>();
@@ -499,7 +499,7 @@ public class SaveManager
         instance = new SaveManager(saveIndex);
         instance.savePlayer = loaded;
         ItemInstanceIdNormalizer.Apply(instance.savePlayer);
-        xmlFile.Close();
+        file.Close();
     }
 
     // Online cloud startup only needs read access. FileShare.ReadWrite keeps
@@ -526,12 +526,12 @@ public class SaveManager
         {
             if (IsSaveFileExist(i))
             {
-                using FileStream xmlFile = File.Open(GetSaveFile(i), FileMode.Open);
-                SavePlayer loaded = formatter.Deserialize(xmlFile) as SavePlayer;
+                using FileStream file = File.Open(GetSaveFile(i), FileMode.Open);
+                SavePlayer loaded = formatter.Deserialize(file) as SavePlayer;
                 string slotName = (i + 1).ToString() + "." + ActorNameLookup.Of("main1");
                 string levelText = "LV:" + loaded.actors[0].level;
                 strList.Add((slotName, levelText));
-                xmlFile.Close();
+                file.Close();
             }
             else
             {
