@@ -427,17 +427,17 @@ public class SaveManager
         batch.Dispose();
         // Taken after the main-thread snapshot, so the receipt is committed
         // only up to the state that is being written.
-        string committedHash = HunterNet.CloudSaveManager.TakeCommittedMailReceipt();
+        string committedReceipt = HunterNet.CloudSaveManager.TakeCommittedMailReceipt();
         long committedStamp = HunterNet.CloudSaveManager.MailReceiptOperationStamp;
         var original = batch.save;
         long saveRevision = HunterNet.CloudSaveManager.MailReceiptDirtyRevision;
-        CompleteMailLocalWrite(snapshot, path, sequence, committedHash,
+        CompleteMailLocalWrite(snapshot, path, sequence, committedReceipt,
             committedStamp, original, saveRevision, complete, failed);
         return true;
     }
 
     private static async void CompleteMailLocalWrite(SavePlayer snapshot, string path,
-        long sequence, string serverHash, long stamp, SavePlayer original, long revision,
+        long sequence, string serverReceipt, long stamp, SavePlayer original, long revision,
         Action complete, Action<string> failed)
     {
         var physicalWriteStart = Stopwatch.GetTimestamp();
@@ -448,7 +448,7 @@ public class SaveManager
                 using (var stream = new MemoryStream())
                 {
                     new BinaryFormatter().Serialize(stream, snapshot);
-                    return new { Bytes = stream.ToArray(), Hash = serverHash == null
+                    return new { Bytes = stream.ToArray(), Hash = serverReceipt == null
                         ? null : HunterNet.CloudSaveManager.MailReceiptSnapshotHash(snapshot) };
                 }
             });
@@ -470,7 +470,7 @@ public class SaveManager
                 ++LocalPhysicalWrites;
             }
             HunterNet.CloudSaveManager.RememberCommittedMailSnapshot(written.Hash,
-                serverHash, stamp, original, revision, snapshot.gamePastMinutes);
+                serverReceipt, stamp, original, revision, snapshot.gamePastMinutes);
         }
         catch (Exception error) { failed(error.Message); return; }
         finally

@@ -108,12 +108,12 @@ namespace HunterNet
         }
 
         /// <summary>领取已随快照落盘：记下回执，随下次云存档推送</summary>
-        internal static void RememberCommittedMailSnapshot(string localHash, string serverHash, long stamp, SavePlayer original, long revision, int gamePastMinutes)
+        internal static void RememberCommittedMailSnapshot(string localHash, string serverReceipt, long stamp, SavePlayer original, long revision, int gamePastMinutes)
         {
-            if (serverHash == null) return;
+            if (serverReceipt == null) return;
             Committed = new CommittedMail
             {
-                receipt = serverHash, hash = localHash, stamp = stamp, revision = revision,
+                receipt = serverReceipt, hash = localHash, stamp = stamp, revision = revision,
                 gamePastMinutes = gamePastMinutes, save = original
             };
             if (MailReceiptOperationStamp == stamp) MailReceiptOperationStamp = 0;
