@@ -223,7 +223,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
             // lists.
             save.items.Clear(); save.items.AddRange(oldItems);
             save.warehouseList.Clear(); save.warehouseList.AddRange(oldWarehouse);
-            foreach (var field in snapshot) field.Key.num=field.Value;
+            foreach (var entry in snapshot) entry.Key.num=entry.Value;
             save.eventDic.Clear();
             foreach (var marker in oldMarkers) save.eventDic.Add(marker.Key,marker.Value);
             save.tujianItems.Clear(); save.tujianItems.AddRange(oldTujianItems);
@@ -236,7 +236,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
             accountId=j.State.account,zone=j.State.zone,battleId=pending.id,drops=result.drops}));
         j.Complete(pending);
         // Per-item markers go only after the entry is removed. The battle marker stays.
-        foreach (var id in result.drops) save.eventDic.Remove(Marker+id.instanceId);
+        foreach (var drop in result.drops) save.eventDic.Remove(Marker+drop.instanceId);
     }
 
     private void Update()
