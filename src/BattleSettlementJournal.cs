@@ -41,14 +41,14 @@ internal sealed class BattleSettlementJournal
         if (owner <= 0 || zone <= 0 || State.account != owner ||
             State.zone != zone || State.pending == null ||
             State.pending.Any(x => x == null || string.IsNullOrEmpty(x.id) ||
-                ((x.op == 60 || x.op == 78) && string.IsNullOrEmpty(x.json))))
+                ((x.op == ServerBattleDropClient.SettleOp || x.op == 78) && string.IsNullOrEmpty(x.json))))
             throw new InvalidDataException("战斗结算记录与账号不符");
         // Each (op, id) must be unique. The json's battleId (op 60) or sessionId (other ops) must
         // be a string equal to id.
         if (State.pending.GroupBy(x => new { x.op, x.id }).Any(group => group.Count() > 1) ||
             State.pending.Any(item =>
             {
-                var value = item.json == null ? null : JObject.Parse(item.json)[item.op == 60
+                var value = item.json == null ? null : JObject.Parse(item.json)[item.op == ServerBattleDropClient.SettleOp
                     ? "battleId" : "sessionId"];
                 return value?.Type != JTokenType.String ||
                     (string)value != item.id;

@@ -81,7 +81,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
             SaveManager.OnlineAccountId != NetSession.AccountId ||
             NetSession.ServerId <= 0)
             throw new InvalidOperationException("战斗结算存档归属尚未确认");
-        try { Current().Track(60,request.battleId,request); }
+        try { Current().Track(ServerBattleDropClient.SettleOp,request.battleId,request); }
         // 磁盘不可写时保留进程内记录并定时重试；不能为了保留记录回退容器。
         catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
         {
@@ -93,7 +93,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
                 pending=null;
             journal=new BattleSettlementJournal(NetSession.AccountId,
                 NetSession.ServerId,pending,_=>{});
-            journal.Track(60,request.battleId,request);
+            journal.Track(ServerBattleDropClient.SettleOp,request.battleId,request);
             journalInMemory=true;
             retryJournalAt=Time.realtimeSinceStartup + 5;
             Debug.LogWarning("[BattleSettlement] 本地记录暂时不可写，装备结算继续通过服务器处理："
@@ -104,7 +104,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
     internal static void ConfirmDeliveredDrop(BattleClientSettleResult result)
     {
         var j=Current();
-        var pending=j.State.pending.FirstOrDefault(x => x.op == 60 && x.id == result.battleId);
+        var pending=j.State.pending.FirstOrDefault(x => x.op == ServerBattleDropClient.SettleOp && x.id == result.battleId);
         if (pending == null) return;
         // An empty drops array confirms at once. A null array counts as incomplete.
         if (result.drops != null && result.drops.Length == 0) { j.Complete(pending); return; }
@@ -148,7 +148,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
             string.IsNullOrEmpty(item.dropToken) || journal == null ||
             journal.State.account != NetSession.AccountId ||
             journal.State.zone != NetSession.ServerId ||
-            !journal.State.pending.Any(x=>x.op==60))
+            !journal.State.pending.Any(x=>x.op==ServerBattleDropClient.SettleOp))
             return;
         // 先落本地标记；之后可识别该物品已入包，不会再被当成缺失重复发放。
         SaveManager.GetSavePlayer().UpdateEventStat(Marker + item.instanceId, 1);
@@ -282,7 +282,7 @@ public sealed class BattleSettlementRecovery : MonoBehaviour
                 // A failed reply leaves the entry for a later round.
                 if (reply == null || reply.code != 0) return;
                 try {
-                    if (pending.op == 60) ApplyConfirmed(j,pending,save,
+                    if (pending.op == ServerBattleDropClient.SettleOp) ApplyConfirmed(j,pending,save,
                         JsonConvert.DeserializeObject<BattleClientSettleResult>(reply.data),
                         ()=>WorldBossReceiptCheckpoint.Save(save));
                     else {
